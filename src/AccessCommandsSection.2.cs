@@ -13,7 +13,7 @@ namespace LORRIVEX.Comms.AccessEngine
     /// terminal with GetAccessTerminal and calls the terminal's matching Begin method. A missing
     /// terminal throws. Failures are logged, stored in LastCommandException and rethrown.
     /// </summary>
-    public class AccessCommandsSection : IAccessCommandsSection
+    public partial class AccessCommandsSection : IAccessCommandsSection
     {
         #region Public methods
 

@@ -11,7 +11,7 @@ namespace LORRIVEX.Comms.AccessEngine
   /// Forwards each command to the managed terminal for the given device. A device the engine does
   /// not manage raises an ArgumentException naming the device parameter.
   /// </summary>
-  public class AccessCommandsSection : IAccessCommandsSection
+  public partial class AccessCommandsSection : IAccessCommandsSection
   {
     /// <summary>Start the connection</summary>
     /// <param name="device">The device to work with.</param>

@@ -10,7 +10,7 @@ namespace LORRIVEX.Comms.AccessEngine
     /// Routes terminal events to client adapters. Each request goes to at most one adapter and its
     /// result is returned; other adapters are only notified.
     /// </summary>
-    internal class AccessEngineAccessExtension
+    public partial class AccessEngineAccessExtension
     {
         #region Events
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows.Forms;
 using LORRIVEX.Comms.AccessEngine.Data;
 using LORRIVEX.Comms.Devices;
 using LORRIVEX.Comms.Devices.DeviceScanner;
@@ -15,7 +14,7 @@ using LORRIVEX.Comms.Devices.CardReadersHelper;
 
 namespace LORRIVEX.Comms.AccessEngine
 {
-    internal class AccessEngineCardReaderExtension
+    public partial class AccessEngineCardReaderExtension
     {
         private HashSet<string> _cardsAlreadyDetected = new HashSet<string>();
 

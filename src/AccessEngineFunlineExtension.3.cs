@@ -17,7 +17,7 @@ namespace LORRIVEX.Comms.AccessEngine
     /// Notification handlers call every matching adapter. If SendNotificationsToAllAdapters is set,
     /// the remaining adapters are also notified.
     /// </summary>
-    internal class AccessEngineFunlineExtension
+    public partial class AccessEngineFunlineExtension
     {
         #region LORRIVEX.Central
 

@@ -16,7 +16,7 @@ namespace LORRIVEX.Comms.AccessEngine
 		/// </summary>
 		/// <param name="sender">The sender.</param>
 		/// <param name="e">The <see cref="LORRIVEX.Comms.Devices.FunLine.EventArguments.DataReceivedVending6100EventArguments"/> instance containing the event data.</param>
-		public void AccessEngine_DataReceived(object sender, DataReceivedVending6100EventArguments e)
+		public void AccessEngine_DataReceivedToAllAdapters(object sender, DataReceivedVending6100EventArguments e)
 		{
 			var engine = AccessEngine.Instance;
 			if (engine != null)

@@ -9,9 +9,9 @@ namespace LORRIVEX.Comms.AccessEngine
     /// Forwards card reader events to adapters, using the same ownership and opt-in rule as the
     /// terminal events.
     /// </summary>
-    internal class AccessEngineNetWriterExtension
+    public partial class AccessEngineNetWriterExtension
     {
-        internal void CardLost(object sender, EventArgs args)
+        internal void NetWriterSection_CardLost(object sender, EventArgs args)
         {
             IDeviceInformation deviceInformation = AccessEngine.Instance.GetDeviceFromTerminal(sender);
 
@@ -41,7 +41,7 @@ namespace LORRIVEX.Comms.AccessEngine
         /// <summary>
         /// The event args are passed to every matching adapter as they are.
         /// </summary>
-        internal void CardDetected(object sender, CardDetectedEventArgs eventArgs)
+        internal void NetWriterSection_CardDetected(object sender, CardDetectedEventArgs eventArgs)
         {
             IDeviceInformation deviceInformation = AccessEngine.Instance.GetDeviceFromTerminal(sender);
 
@@ -68,7 +68,7 @@ namespace LORRIVEX.Comms.AccessEngine
         /// <summary>
         /// On the reader side this is reported to adapters as ConnectionReopened.
         /// </summary>
-        internal void ConnectionRecovered(object sender, EventArgs e)
+        internal void NetWriterSection_ConnectionRecovered(object sender, EventArgs e)
         {
             IDeviceInformation deviceInformation = AccessEngine.Instance.GetDeviceFromTerminal(sender);
 
@@ -92,7 +92,7 @@ namespace LORRIVEX.Comms.AccessEngine
             }
         }
 
-        internal void ConnectionLost(object sender, EventArgs e)
+        internal void NetWriterSection_ConnectionLost(object sender, EventArgs e)
         {
             IDeviceInformation deviceInformation = AccessEngine.Instance.GetDeviceFromTerminal(sender);
 

@@ -14,14 +14,14 @@ namespace LORRIVEX.Comms.AccessEngine
     /// adapter when the device broadcasts or has no recorded creator, otherwise only its creator.
     /// The adapter list is copied with ToList before the calls, and each call has its own try.
     /// </summary>
-    public class AccessEngineNetWriterExtension
+    public partial class AccessEngineNetWriterExtension
     {
 		/// <summary>
 		/// Called when the card is detected.
 		/// </summary>
 		/// <param name="sender">The sender.</param>
 		/// <param name="e">The <see cref="LorrivexWriter_Helpers.CardDetectedEventArgs"/> instance containing the event data.</param>
-        public void CardDetected(object sender, LorrivexWriter_Helpers.CardDetectedEventArgs e)
+        public void CardDetected(object sender, Devices.G7.Helpers.LorrivexWriter_Helpers.CardDetectedEventArgs e)
         {
             var device = AccessEngine.Instance.GetDeviceFromTerminal(sender);
 

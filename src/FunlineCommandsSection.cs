@@ -20,7 +20,7 @@ namespace LORRIVEX.Comms.AccessEngine
     /// <summary>
     /// Provides a section of commands that are directly LORRIVEX-FL related.
     /// </summary>
-    public class FunlineCommandsSection : Data.IFunlineCommandsSection
+    public class FunlineCommandsSection : AccessEngineFunlineExtension, Data.IFunlineCommandsSection
     {
 
         #region Common Thermination Commands

@@ -3,6 +3,7 @@ using LORRIVEX.Comms.Data;
 using LORRIVEX.Comms.Devices.G7;
 using LORRIVEX.Comms.Devices.FunLine.EventArguments;
 using LORRIVEX.Comms.Devices.FunLine.Dialogs;
+using LORRIVEX.Comms.Devices.FunLine;
 
 namespace LORRIVEX.Comms.AccessEngine.Data
 {

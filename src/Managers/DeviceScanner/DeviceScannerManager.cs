@@ -8,6 +8,7 @@ using System.Threading;
 
 namespace LORRIVEX.Comms.AccessEngine.Managers.DeviceScanner
 {
+    using DeviceConfiguration = LORRIVEX.Comms.DeviceScanner.DeviceConfiguration;
     /// <summary>
     /// Runs network scans for the engine and forwards found devices to every adapter that has a
     /// configuration events section. Synchronous and asynchronous scans share one in-progress flag
