@@ -50,6 +50,32 @@ namespace LORRIVEX.Comms.AccessEngine
             }
         }
 
+        /// <summary>
+        /// Daylight punch settings: stored as given, and sent to the writer again when its
+        /// connection recovers in time attendance mode.
+        /// </summary>
+        public NetWriterPunchType PunchType { get; set; }
+        public string Password { get; set; }
+        public string Logo { get; set; }
+        public byte LogoColumn { get; set; }
+        public byte LogoRow { get; set; }
+        public bool DisableOSDPass { get; set; }
+        public bool DisableAutoOSD { get; set; }
+        public bool DisableInActivity { get; set; }
+        public byte OSDHourFormat { get; set; }
+        public string OSDText { get; set; }
+        public byte OSDColumn { get; set; }
+        public byte OSDRow { get; set; }
+        public string SecondOSDText { get; set; }
+        public byte SecondOSDColumn { get; set; }
+        public byte SecondOSDRow { get; set; }
+        public string PunchinOSDText { get; set; }
+        public string PunchoutOSDText { get; set; }
+        public ushort TOFrameTimeout { get; set; }
+        public ushort OfflineTimeout { get; set; }
+        public ushort IdleTimeout { get; set; }
+        public bool EnableSync { get; set; }
+
         
     }
 }

@@ -61,7 +61,7 @@ namespace LORRIVEX.Comms.AccessEngine.Managers.Configuration
         {
             ConfigurationItem configuration;
 
-            if (device.DeviceType == ManagedDeviceType.NetWriter)
+            if (device.DeviceType == ManagedDeviceType.ExternalwriterLORRIVEX)
             {
                 configuration = InternalGetNetWriterConfiguration(device,configurationPortNumber);
             }
@@ -86,7 +86,7 @@ namespace LORRIVEX.Comms.AccessEngine.Managers.Configuration
 
             try
             {
-                if (device.DeviceType == ManagedDeviceType.NetWriter)
+                if (device.DeviceType == ManagedDeviceType.ExternalwriterLORRIVEX)
                 {
                     InternalSetNetWriterConfiguration(device, configurationPortNumber, configuration);
                 }

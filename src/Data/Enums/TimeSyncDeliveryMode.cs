@@ -1,0 +1,9 @@
+namespace LORRIVEX.Comms.AccessEngine.Data.Enums
+{
+    public enum TimeSyncDeliveryMode
+    {
+        BroadcastWithNtp,
+        BroadcastWithCustomTime,
+        SyncWithNtp
+    }
+}

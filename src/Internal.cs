@@ -1,0 +1,4 @@
+// The namespace is imported by Mobile/DeviceInformationMobile.cs and holds no type yet.
+namespace LORRIVEX.Comms.AccessEngine.Internal
+{
+}
