@@ -110,6 +110,7 @@ namespace LORRIVEX.Comms.AccessEngine
                         var terminal = AccessEngine.Instance.GetCardReaderTerminal(device);
                         if (terminal != null)
                         {
+                            terminal.SendUpgrade(stxTerminalBytes);
                         }
                         else
                         {

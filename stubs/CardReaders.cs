@@ -59,6 +59,12 @@ namespace LORRIVEX.Comms.Devices.CardReader
 
         public List<string> ReceivedCommands { get; private set; }
 
+        /// <summary>How the writer was built to be reached: "COM{port} {baud}" or "SN {serial number}".</summary>
+        public string Connection
+        {
+            get { return _connection; }
+        }
+
         public string UniqueId { get; set; }
 
         public bool AutoScanEnabled { get; set; }
