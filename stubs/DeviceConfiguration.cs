@@ -138,7 +138,15 @@ namespace LORRIVEX.Comms.DeviceConfiguration.Configurators
         public string GetConfiguration()
         {
             string endpoint = Connect();
-            return endpoint == null ? null : ReadConfiguration(endpoint);
+            if (endpoint == null)
+            {
+                return null;
+            }
+            lock (ConfigurationXml)
+            {
+                ReceivedCommands.Add("GetConfiguration " + endpoint + (SendTransactionNummber ? " with transaction number" : ""));
+            }
+            return ReadConfiguration(endpoint);
         }
 
         public bool SaveConfiguration(string configurationXml)

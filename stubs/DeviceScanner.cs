@@ -1,6 +1,7 @@
 // Stand-in for the outside LORRIVEX.Comms.DeviceScanner library (network scanner of LORRIVEX
 // devices); it is not that library. It probes nothing: a scan reports the devices listed in
-// PresentDevices, on one interface.
+// PresentDevices on the first interface and, when all interfaces are used, those listed in
+// OtherInterfaceDevices on the further ones.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -9,9 +10,6 @@ namespace LORRIVEX.Comms.DeviceScanner
 {
     public class DeviceConfiguration
     {
-        public string IPAddress { get; set; }
-
-        public string DeviceModel { get; set; }
     }
 
     public class GeneralSettings
@@ -39,6 +37,12 @@ namespace LORRIVEX.Comms.DeviceScanner
         public static readonly List<DeviceConfiguration> PresentDevices = new List<DeviceConfiguration>();
 
         /// <summary>
+        /// The devices on further network interfaces, one array per interface after the first;
+        /// scanned only when UseAllNetworkInterfaces is set.
+        /// </summary>
+        public static readonly List<DeviceConfiguration[]> OtherInterfaceDevices = new List<DeviceConfiguration[]>();
+
+        /// <summary>
         /// When set, a scan fails with this exception instead of reporting devices.
         /// </summary>
         public static Exception ScanFailure;
@@ -60,21 +64,30 @@ namespace LORRIVEX.Comms.DeviceScanner
                 return;
             }
 
-            DeviceConfiguration[] devices;
+            List<DeviceConfiguration[]> interfaces;
             lock (PresentDevices)
             {
-                devices = PresentDevices.ToArray();
-            }
-            for (int i = 0; i < devices.Length; i++)
-            {
-                if (DeviceFound != null)
+                interfaces = new List<DeviceConfiguration[]> { PresentDevices.ToArray() };
+                if (settings.UseAllNetworkInterfaces)
                 {
-                    DeviceFound(i + 1, devices[i]);
+                    interfaces.AddRange(OtherInterfaceDevices);
                 }
             }
-            if (ScanCompleted != null)
+            int found = 0;
+            for (int i = 0; i < interfaces.Count; i++)
             {
-                ScanCompleted(devices.Length, devices, 1, 1);
+                foreach (DeviceConfiguration device in interfaces[i])
+                {
+                    found++;
+                    if (DeviceFound != null)
+                    {
+                        DeviceFound(found, device);
+                    }
+                }
+                if (ScanCompleted != null)
+                {
+                    ScanCompleted(found, interfaces[i], i + 1, interfaces.Count);
+                }
             }
         }
 

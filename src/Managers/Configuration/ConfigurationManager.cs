@@ -49,7 +49,7 @@ namespace LORRIVEX.Comms.AccessEngine.Managers.Configuration
             _supportedDevicesTransactionNumber.Add("6200");
             _supportedDevicesTransactionNumber.Add("6300");
             _supportedDevicesTransactionNumber.Add("6500");
-            _supportedDevicesTransactionNumber.Add("pTime");
+            _supportedDevicesTransactionNumber.Add("ptime");
             _supportedDevicesTransactionNumber.Add("return");
         }
 

@@ -115,6 +115,8 @@ namespace LORRIVEX.Comms.AccessEngine.Managers.DeviceScanner
             if (networkScanTimeout < 1000) throw new Exception("Network scan timeout too small. Minimum is 1000ms");
 
             _scannerInProgress = true;
+            // A timer left by an earlier async scan would clear this scan's flag and timer.
+            if (_scannerAsyncTimeoutTimer != null) _scannerAsyncTimeoutTimer.Dispose();
             // One-shot timer: period Timeout.Infinite, so it fires once after the scan timeout and
             // clears the in-progress flag even if no completion event arrives.
             _scannerAsyncTimeoutTimer = new Timer(ScannerTimeoutTimer_Tick, null, networkScanTimeout, Timeout.Infinite);
