@@ -631,10 +631,12 @@ namespace LORRIVEX.Comms.AccessEngine
 
         public void GetPermissions(IDeviceInformation device, UInt16 lockId)
         {
+            OnCentral(device, x => { x.GetPermissions(lockId); return true; });
         }
 
         public void OverWriteLockersPermissions(IDeviceInformation device, UInt16 lockId, List<CardPermission> cardPermissions)
         {
+            OnCentral(device, x => { x.OverWriteLockersPermissions(lockId, cardPermissions); return true; });
         }
 
         /// <summary>
@@ -671,6 +673,7 @@ namespace LORRIVEX.Comms.AccessEngine
 
         public void ClearUIDPermissions(IDeviceInformation device, ushort lockId, List<CardPermission> cardPermissions)
         {
+            OnCentral(device, x => { x.ClearUIDPermissions(lockId, cardPermissions); return true; });
         }
 
         /// <summary>
@@ -706,12 +709,12 @@ namespace LORRIVEX.Comms.AccessEngine
 
         public BookingEntryLORRIVEXCentral GetCentralBooking(IDeviceInformation device)
         {
-            return null;
+            return OnCentral(device, x => x.GetCentralBooking());
         }
 
         public BookingEntryLORRIVEXCentral GetCentralBookingRepeat(IDeviceInformation device)
         {
-            return null;
+            return OnCentral(device, x => x.GetCentralBookingRepeat());
         }
 
         #endregion
@@ -1280,6 +1283,32 @@ namespace LORRIVEX.Comms.AccessEngine
         #endregion
 
         #region Private methods
+
+        /// <summary>
+        /// Runs a LORRIVEXCentral command as AppendPermissions does: the lookup and the type check
+        /// throw, and every failure is recorded and rethrown.
+        /// </summary>
+        private T OnCentral<T>(IDeviceInformation device, Func<LORRIVEXCentral, T> command)
+        {
+            lock (this)
+            {
+                try
+                {
+                    Terminal terminal;
+                    if (!TryGetTerminalByDevice(device, out terminal))
+                        throw new ArgumentException("The provided device could not be found in the list of managed devices.", "device");
+                    if (!(terminal is LORRIVEXCentral))
+                        throw new ArgumentOutOfRangeException("device", "The provided device does not support the command: " + terminal.GetType().ToString());
+                    return command(terminal as LORRIVEXCentral);
+                }
+                catch (Exception ex)
+                {
+                    AccessEngine.Instance.LastCommandException = ex;
+                    ApplicationLogger.LogError("", ex);
+                    throw ex;
+                }
+            }
+        }
 
         /// <summary>
         /// Try to get an authorized terminal by a specified device information.
