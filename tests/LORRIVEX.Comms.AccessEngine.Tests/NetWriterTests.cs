@@ -1,0 +1,306 @@
+using System;
+using System.Collections.Generic;
+using System.Net.Sockets;
+using LORRIVEX.Comms.AccessEngine.Data;
+using DesfireEncryptionType = LORRIVEX.Comms.Devices.CardReadersHelper.DesfireEncryptionType;
+using LORRIVEXSegments = LORRIVEX.Comms.Devices.CardReadersHelper.LORRIVEXSegments;
+using LORRIVEX.Comms.Devices.G7.Commands.LorrivexWriterCommands.Response;
+using LORRIVEX.Comms.Devices.G7.Helpers.LorrivexWriter_Helpers;
+using LORRIVEX.Comms.Devices.NetWriter;
+using NSubstitute;
+using Xunit;
+
+namespace LORRIVEX.Comms.AccessEngine.Tests
+{
+    public class NetWriterTests : EngineTest
+    {
+        private readonly TcpListener _listener = Listen();
+
+        private INetWriterCommandsSection Commands
+        {
+            get { return Engine.NetWriterCommandsSection; }
+        }
+
+        private IDeviceInformation AddWriter(IAccessEngineAdapter owner, int port = 0)
+        {
+            var device = Engine.CreateNetWriterDevice(ManagedDeviceType.ExternalwriterLORRIVEX, "owner", "127.0.0.1",
+                (uint)(port == 0 ? PortOf(_listener) : port), "SN1");
+            device.NetWriterPropertiesSection.AuthenticationPassword = "secret";
+            device.NetWriterPropertiesSection.ReadWriteTimeout = 250;
+            Assert.True(Engine.AddManagedDevice(IdOf(owner), device, Guid.NewGuid().ToString()));
+            return device;
+        }
+
+        private IDeviceInformation OpenWriter()
+        {
+            var device = AddWriter(RegisterAdapter());
+            Assert.True(Commands.OpenDevice(device));
+            return device;
+        }
+
+        private LORRIVEXNetWriter WriterOf(IDeviceInformation device)
+        {
+            return (LORRIVEXNetWriter)Engine.GetNetWriterTerminal(device);
+        }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            _listener.Stop();
+        }
+
+        // N1
+        [Fact]
+        public void OpenResetInitializeAndCloseReachTheWriterBuiltFromItsSettings()
+        {
+            var device = AddWriter(RegisterAdapter());
+            var writer = WriterOf(device);
+            writer.DeviceInfo = new LORRIVEXNetWriterDeviceInfo();
+
+            Assert.True(Commands.OpenDevice(device));
+            Assert.True(Commands.ResetDevice(device));
+            Commands.Initialize(device, true, false, true);
+            Assert.Same(writer.DeviceInfo, Commands.GetDeviceInfo(device));
+
+            Assert.Equal(new object[] { "127.0.0.1", PortOf(_listener), "secret", 250u, device.UniqueId, true, true },
+                new object[] { writer.RemoteLocation, writer.Port, writer.Password, writer.ReadWriteTimeout, writer.UniqueId, writer.IsConnected, device.WasDeviceStarted });
+            Assert.Equal(new[] { "ResetDevice", "Initialize True False True", "GetDeviceInfo" }, writer.ReceivedCommands);
+            Assert.True(Commands.CloseDevice(device));
+            Assert.False(writer.IsConnected);
+        }
+
+        [Fact]
+        public void OpenWithTheReconnectLoopConnectsButReturnsFalse()
+        {
+            var device = AddWriter(RegisterAdapter());
+
+            Assert.False(Commands.OpenDevice(device, true));
+
+            var writer = WriterOf(device);
+            Assert.Equal(new[] { true, true, true }, new[] { writer.IsConnected, device.WasDeviceStarted, writer.ReconnectLoopStarted });
+        }
+
+        [Fact]
+        public void OpenDeviceReturnsFalseOnAnyError()
+        {
+            var closed = Listen();
+            int closedPort = PortOf(closed);
+            closed.Stop();
+            var unreachable = AddWriter(RegisterAdapter(), closedPort);
+            var unknown = Engine.CreateNetWriterDevice(ManagedDeviceType.ExternalwriterLORRIVEX, "owner", "127.0.0.1", (uint)PortOf(_listener));
+
+            Assert.False(Commands.OpenDevice(unreachable));
+            Assert.False(Commands.OpenDevice(unknown));
+            Assert.False(unreachable.WasDeviceStarted);
+        }
+
+        [Fact]
+        public void CommandsForAnUnknownDeviceThrowArgumentException()
+        {
+            AddWriter(RegisterAdapter());
+            var unknown = Engine.CreateNetWriterDevice(ManagedDeviceType.ExternalwriterLORRIVEX, "owner", "127.0.0.1", (uint)PortOf(_listener));
+            var commands = new Action[]
+            {
+                () => Commands.CloseDevice(unknown),
+                () => Commands.ResetDevice(unknown),
+                () => Commands.SetRelayOn(unknown, 1),
+                () => Commands.GetTagInReader(unknown),
+                () => Commands.StartTransparentMode(unknown),
+                () => Commands.SetDateAndTime(unknown)
+            };
+
+            foreach (var command in commands)
+            {
+                Assert.Equal("device", Assert.Throws<ArgumentException>(command).ParamName);
+            }
+        }
+
+        // N2
+        [Fact]
+        public void OutputCommandsSwitchTheWritersOutputsAndStatesAreReadBack()
+        {
+            var device = OpenWriter();
+            var writer = WriterOf(device);
+            var actions = new[] { OutputAction.Led, OutputAction.Beep, OutputAction.Relay };
+            writer.OptoStatus = true;
+
+            Assert.True(Commands.SetLEDOn(device, (LedColorEnum)2, 500) & Commands.SetBeepOn(device, 300) & Commands.SetRelayOn(device, 1000));
+            Assert.Equal(new[] { true, true, true }, Array.ConvertAll(actions, x => Commands.GetOutputState(device, x)));
+            Assert.True(Commands.SetLEDOff(device, (LedColorEnum)2) & Commands.SetBeepOff(device) & Commands.SetRelayOff(device));
+            Assert.Equal(new[] { false, false, false }, Array.ConvertAll(actions, x => Commands.GetOutputState(device, x)));
+            Assert.True(Commands.GetOptoStatus(device));
+
+            Assert.Equal(new[] { "SetLEDOn 2 500", "SetBeepOn 300", "SetRelayOn 1000" }, writer.ReceivedCommands.GetRange(0, 3));
+            Assert.Equal(new[] { "SetLEDOff 2", "SetBeepOff", "SetRelayOff" }, writer.ReceivedCommands.GetRange(6, 3));
+        }
+
+        // N3
+        [Fact]
+        public void WhatTheCardCommandsWriteTheReadsReturn()
+        {
+            var device = OpenWriter();
+            var writer = WriterOf(device);
+            writer.CardInField = new TagInReaderResponse { DataCarrierUID = "04A1", RFIDStandard = "ISO14443A", MifareCardType = "1K", Iso4Byte = true };
+            var segments = new List<NetWriterLockerSegmentInfo> { new NetWriterLockerSegmentInfo(), new NetWriterLockerSegmentInfo() };
+
+            Assert.Equal("04A1", Commands.GetCardUniqueNumber(device));
+            var tag = Commands.GetTagInReader(device);
+            Assert.Equal(new object[] { "04A1", "ISO14443A", "1K", true, null, null },
+                new object[] { tag.DataCarrierUID, tag.RFIDStandard, tag.MifareCardType, tag.Iso4Byte, tag.CertificateOk, tag.LockerSegments });
+
+            Commands.WriteRawDataMifareClassic(device, (LORRIVEXSegments)1, 2, 3, "A", new byte[] { 1, 2 });
+            Commands.WriteCustomDataMifareClassic(device, 4, 1, null, "B", new byte[] { 3 });
+            Commands.WriteRawDataMifareDesfire(device, "F0", 1, 2, 3, (DesfireEncryptionType)1, 2, new byte[] { 9, 8, 7 });
+            Assert.True(Commands.WriteLockerInfo(device, segments));
+
+            Assert.Equal(new byte[] { 1, 2 }, Commands.ReadRawDataFromMifareClassicCard(device, (LORRIVEXSegments)1, 2, 3, "A"));
+            Assert.Equal(new byte[] { 3 }, Commands.ReadCustomDataFromMifareClassicCard(device, 4, 1, null, "B"));
+            Assert.Equal(new byte[] { 8, 7 }, Commands.ReadRawDataFromMifareDesfireCard(device, "F0", 1, 2, 4, (DesfireEncryptionType)1, 3, 2));
+            Assert.Equal(segments, Commands.ReadLockerInfo(device).LockerSegments);
+            Assert.Equal(new[]
+            {
+                "WriteRawDataMifareClassic 1 2 3 A 0102",
+                "WriteCustomDataMifareClassic 4 1 null B 03",
+                "WriteRawDataMifareDesfire F0 1 2 3 1 2 090807",
+                "WriteLockerInfo 2",
+                "ReadRawDataFromMifareClassicCard 1 2 3 A",
+                "ReadCustomDataFromMifareClassic 4 1 null B",
+                "ReadRawDataFromMifareDesfireCard F0 1 2 4 1 3 2"
+            }, writer.ReceivedCommands.GetRange(2, 7));
+        }
+
+        [Fact]
+        public void GetTagInReaderWithNoCardGivesAnEmptyResult()
+        {
+            var device = OpenWriter();
+
+            var tag = Commands.GetTagInReader(device);
+
+            Assert.NotNull(tag);
+            Assert.Null(tag.DataCarrierUID);
+        }
+
+        // N4
+        [Fact]
+        public void TransparentModeSelectsTheTagInTheFieldAndExchangesData()
+        {
+            var device = OpenWriter();
+            var writer = WriterOf(device);
+            writer.CardInField = new TagInReaderResponse { DataCarrierUID = "04B2" };
+            writer.TransparentModeReplies["00A4"] = "9000";
+
+            Commands.StartTransparentMode(device);
+            Commands.SetHFState(device, true);
+            var uid = Commands.TransparentModeTagInReader(device).DataCarrierUID;
+            Commands.TransparentModeSelectTag(device, uid);
+            Assert.Equal(new object[] { true, true, "04B2" }, new object[] { writer.TransparentModeStarted, writer.HFState, writer.SelectedTag });
+            Assert.Equal("9000", Commands.TransparentModeSendReceive(device, "00A4", null));
+            Commands.StopTransparentMode(device);
+
+            Assert.False(writer.TransparentModeStarted);
+            Assert.Equal(new[]
+            {
+                "StartTransparentMode", "SetHFState True", "TransparentModeTagInReader", "TransparentModeSelectTag 04B2",
+                "TransparentModeSendReceive 00A4 null", "StopTransparentMode"
+            }, writer.ReceivedCommands);
+        }
+
+        // N5
+        [Fact]
+        public void KeysTimeAndReaderConfigurationReachTheWriter()
+        {
+            var device = OpenWriter();
+            var writer = WriterOf(device);
+            var configuration = new NetWriterReaderConfiguration();
+            var before = DateTime.Now;
+
+            Commands.SetTemporaryKeys(device, 2, "KEY", "SITE", "SET");
+            Commands.SetDateAndTime(device);
+            Commands.SetCurrentReaderConfiguration(device, configuration);
+
+            Assert.Equal(new[] { "KEY", "SITE", "SET" }, writer.TemporaryKeys[2]);
+            Assert.InRange(writer.DateAndTime.Value, before.AddSeconds(-1), DateTime.Now);
+            Assert.Same(configuration, Commands.GetCurrentReaderConfiguration(device));
+        }
+
+        // N6
+        [Fact]
+        public void WriterEventsReachOnlyTheOwnersCardReaderSection()
+        {
+            var owner = RegisterAdapter();
+            var other = RegisterAdapter();
+            var device = AddWriter(owner);
+            var writer = WriterOf(device);
+            var sectors = new CardSectorsNetWriter();
+
+            writer.CardDetected(writer, new CardDetectedEventArgs { SerialNumber = "S1", CardType = "T1", CardSectors = sectors });
+            writer.CardLost(writer, EventArgs.Empty);
+            writer.ConnectionLost(writer, EventArgs.Empty);
+            writer.ConnectionRecovered(writer, EventArgs.Empty);
+
+            owner.CardReaderEventSection.Received(1).CardDetectedNotification("S1", "T1", sectors, device);
+            owner.CardReaderEventSection.Received(1).CardLostNotification(device);
+            owner.CardReaderEventSection.Received(1).ConnectionLostNotification(device);
+            owner.CardReaderEventSection.Received(1).ConnectionRecoveredNotification(device);
+            Assert.Empty(other.CardReaderEventSection.ReceivedCalls());
+        }
+
+        [Fact]
+        public void NotifyAllReachesEveryAdapterEvenWhenOneThrows()
+        {
+            var owner = RegisterAdapter();
+            var other = RegisterAdapter();
+            var device = (DeviceInformation)AddWriter(owner);
+            device.SendNotificationsToAllAdapters = true;
+            var failure = new InvalidOperationException("adapter failed");
+            owner.CardReaderEventSection.When(x => x.CardLostNotification(device)).Do(x => { throw failure; });
+
+            WriterOf(device).CardLost(WriterOf(device), EventArgs.Empty);
+
+            other.CardReaderEventSection.Received(1).CardLostNotification(device);
+            Assert.Same(failure, Engine.LastEventException);
+        }
+
+        [Theory]
+        [InlineData(NetWriterMode.Standard, NetWriterPunchType.AutomaticDaylightPunch, false, null)]
+        [InlineData(NetWriterMode.ValueAdd, NetWriterPunchType.AutomaticDaylightPunch, true, null)]
+        [InlineData(NetWriterMode.TimeAttendance, NetWriterPunchType.None, true, null)]
+        [InlineData(NetWriterMode.TimeAttendance, NetWriterPunchType.ManualDaylightPunch, true, "SetManualDaylightPunchSettings 0 null")]
+        [InlineData(NetWriterMode.TimeAttendance, NetWriterPunchType.AutomaticDaylightPunch, true,
+            "SetAutomaticDaylightPunchSettings 7077 4C4F474F 1 2 True False True 24 OSD 3 4 OSD2 5 6 IN OUT 100 200 300 True")]
+        public void ConnectionRecoveredReopensByModeAndResendsThePunchSettings(NetWriterMode mode, NetWriterPunchType punchType, bool reopened, string command)
+        {
+            var owner = RegisterAdapter();
+            var device = AddWriter(owner);
+            var writer = WriterOf(device);
+            writer.Mode = mode;
+            var settings = device.NetWriterPropertiesSection;
+            settings.PunchType = punchType;
+            settings.Password = "pw";
+            settings.Logo = "LOGO";
+            settings.LogoColumn = 1;
+            settings.LogoRow = 2;
+            settings.DisableOSDPass = true;
+            settings.DisableInActivity = true;
+            settings.OSDHourFormat = 24;
+            settings.OSDText = "OSD";
+            settings.OSDColumn = 3;
+            settings.OSDRow = 4;
+            settings.SecondOSDText = "OSD2";
+            settings.SecondOSDColumn = 5;
+            settings.SecondOSDRow = 6;
+            settings.PunchinOSDText = "IN";
+            settings.PunchoutOSDText = "OUT";
+            settings.TOFrameTimeout = 100;
+            settings.OfflineTimeout = 200;
+            settings.IdleTimeout = 300;
+            settings.EnableSync = true;
+
+            writer.ConnectionRecovered(writer, EventArgs.Empty);
+
+            Assert.Equal(reopened, writer.IsConnected);
+            Assert.Equal(command == null ? new string[0] : new[] { command }, writer.ReceivedCommands);
+            owner.CardReaderEventSection.Received(1).ConnectionRecoveredNotification(device);
+        }
+    }
+}
