@@ -115,7 +115,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             // Its own timeout frees the scanner; the first scan's timer, when its time comes, must
             // end nothing (a null timer there ends the test process).
             Assert.True(WaitUntil(() => Record.Exception(() => Section.ScanDevices(1000, "0.0.0.0", false)) == failure));
-            Thread.Sleep(firstTimeout.AddMilliseconds(300) - DateTime.UtcNow);
+            Thread.Sleep(TimeSpan.FromTicks(Math.Max(0, (firstTimeout.AddMilliseconds(300) - DateTime.UtcNow).Ticks)));
             Assert.Same(failure, Record.Exception(() => Section.ScanDevices(1000, "0.0.0.0", false)));
         }
 
@@ -379,6 +379,9 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             LORRIVEXNetworkScanner.PresentDevices.Clear();
             LORRIVEXNetworkScanner.OtherInterfaceDevices.Clear();
             LORRIVEXNetworkScanner.ScanFailure = null;
+            // A later test's listener may get the same port: each starts from the shipped device.
+            NTGConfigurator.ConfigurationXml.Clear();
+            NTGConfigurator.ReceivedCommands.Clear();
             base.Dispose();
             // An async scan may still hold the scanner: wait until it is free for the next test.
             WaitUntil(() => Record.Exception(() => Section.ScanDevices(1000, "0.0.0.0", false)) == null);

@@ -29,6 +29,10 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             IAccessEngineAdapter adapter = Substitute.For<IAccessEngineAdapter>();
             adapter.Initialize(Arg.Any<Guid>(), Arg.Any<IAccessEngine>()).Returns(new AdapterResult { Success = true });
             adapter.SupportsInterfaceVersion(Arg.Any<Version>()).Returns(true);
+            // NSubstitute makes a section's substitute on its first read: read each one here, so a
+            // scan thread and the test cannot each make their own.
+            Assert.NotNull(new object[] { adapter.FunlineEventSection, adapter.AccessEventSection, adapter.CardReaderEventSection,
+                adapter.NetWriterEventSection, adapter.ConfigurationEventsSection });
             Engine.InitializeAdapter(ref adapter);
             return adapter;
         }
