@@ -44,23 +44,21 @@ namespace LORRIVEX.Comms.AccessEngine.Data
         string MasterKey { get; }
 
         byte LockerSegmentBlock { get; }
-
-        string RemoteLocation { get; }
-
-        uint RemotePort { get; }
     }
 
+    /// <summary>
+    /// Endpoint of a net writer.
+    /// </summary>
     public interface IDeviceInformationNetWriter
     {
-        string SerialNumber { get; }
-
-        byte LockerSegmentBlock { get; }
-
         string RemoteLocation { get; }
 
         uint RemotePort { get; }
     }
 
+    /// <summary>
+    /// Endpoint of a GATIO055 I/O controller.
+    /// </summary>
     public interface IDeviceInformationGATIO055
     {
         string RemoteLocation { get; }

@@ -10,16 +10,22 @@ namespace LORRIVEX.Comms.AccessEngine.Telnet
     /// </summary>
     internal class TelnetClient : IDisposable
     {
-        // TerminatedRead gives up after this long without the terminator and returns what arrived.
+        /// <summary>
+        /// TerminatedRead gives up after this long without the terminator and returns what arrived.
+        /// </summary>
         private const int TerminatedReadTimeoutMs = 30000;
-        // Read waits this long for the first bytes before it returns.
+        /// <summary>
+        /// Read waits this long for the first bytes before it returns.
+        /// </summary>
         private const int ReadWaitMs = 100;
 
         private readonly TcpClient _client;
         private readonly NetworkStream _stream;
         private readonly StringBuilder _text = new StringBuilder();
         private readonly byte[] _buffer = new byte[1024];
-        // Negotiation parser state: 0 text, 1 after IAC, 2 after IAC and a verb (waiting for the option).
+        /// <summary>
+        /// Negotiation parser state: 0 text, 1 after IAC, 2 after IAC and a verb (waiting for the option).
+        /// </summary>
         private int _state;
         private Commands _verb;
 
@@ -29,6 +35,9 @@ namespace LORRIVEX.Comms.AccessEngine.Telnet
             _stream = _client.GetStream();
         }
 
+        /// <summary>
+        /// Answers the login and password prompts; true once the command prompt follows in time.
+        /// </summary>
         public bool Login(string user, string password, int timeoutMs)
         {
             DateTime deadline = DateTime.UtcNow.AddMilliseconds(timeoutMs);
@@ -41,17 +50,26 @@ namespace LORRIVEX.Comms.AccessEngine.Telnet
             return Take(">", StringComparison.Ordinal, deadline) != null;
         }
 
+        /// <summary>
+        /// Sends the text and a line end.
+        /// </summary>
         public void WriteLine(string text)
         {
             Send(Encoding.ASCII.GetBytes(text + "\r\n"));
         }
 
+        /// <summary>
+        /// Returns the text up to and including the terminator, or what arrived when it does not come.
+        /// </summary>
         public string TerminatedRead(string terminator)
         {
             string read = Take(terminator, StringComparison.Ordinal, DateTime.UtcNow.AddMilliseconds(TerminatedReadTimeoutMs));
             return read ?? TakeAll();
         }
 
+        /// <summary>
+        /// Returns the text that has arrived, waiting briefly for the first bytes.
+        /// </summary>
         public string Read()
         {
             if (Fill(ReadWaitMs))
@@ -68,8 +86,10 @@ namespace LORRIVEX.Comms.AccessEngine.Telnet
             _client.Dispose();
         }
 
-        // Waits until the text holds the marker, then removes and returns the text up to and including
-        // it; null when the deadline passes or the connection closes first.
+        /// <summary>
+        /// Waits until the text holds the marker, then removes and returns the text up to and including
+        /// it; null when the deadline passes or the connection closes first.
+        /// </summary>
         private string Take(string marker, StringComparison comparison, DateTime deadline)
         {
             while (true)
@@ -94,7 +114,9 @@ namespace LORRIVEX.Comms.AccessEngine.Telnet
             return read;
         }
 
-        // Waits up to waitMs for bytes and reads them; false on timeout or when the connection closed.
+        /// <summary>
+        /// Waits up to waitMs for bytes and reads them; false on timeout or when the connection closed.
+        /// </summary>
         private bool Fill(int waitMs)
         {
             if (!_client.Client.Poll(waitMs * 1000, SelectMode.SelectRead))
@@ -129,8 +151,10 @@ namespace LORRIVEX.Comms.AccessEngine.Telnet
             }
         }
 
-        // Agrees to SuppressGoAhead and refuses every other option. DONT and WONT need no answer:
-        // nothing but SuppressGoAhead is ever turned on, and turning it off changes nothing here.
+        /// <summary>
+        /// Agrees to SuppressGoAhead and refuses every other option. DONT and WONT need no answer:
+        /// nothing but SuppressGoAhead is ever turned on, and turning it off changes nothing here.
+        /// </summary>
         private void Answer(Commands verb, byte option)
         {
             bool agree = option == (byte)Options.SuppressGoAhead;

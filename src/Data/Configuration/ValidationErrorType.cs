@@ -1,5 +1,8 @@
 namespace LORRIVEX.Comms.AccessEngine.Data.Configuration
 {
+    /// <summary>
+    /// Why a configuration item was refused.
+    /// </summary>
     public enum ValidationErrorType
     {
         ItemNotFoundInDevice,
