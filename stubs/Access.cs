@@ -1,8 +1,7 @@
 // Stand-in for the GATSTX70 access terminal library (LORRIVEX.Comms.Devices.Access); it is not
 // that library and speaks no terminal protocol. Start connects the terminal's endpoint through
-// TCP_Client, commands are recorded in ReceivedCommands, fingerprint commands answer with the
-// state a test (playing the device) put in the ...Answer properties, and events are public
-// delegate fields a test can invoke.
+// TCP_Client, commands are recorded in ReceivedCommands, fingerprint commands answer from the
+// templates the terminal keeps, and events are public delegate fields a test can invoke.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,7 +16,6 @@ namespace LORRIVEX.Comms.Data
 {
     public enum TerminalOperationModes
     {
-        Terminal,
         Standalone,
         IO
     }
@@ -32,14 +30,12 @@ namespace LORRIVEX.Comms.Devices.Access
 
     public enum FingerprintDatabaseClearResultState
     {
-        Success,
-        Failed
+        Success
     }
 
     public enum FingerprintUpdateResultState
     {
-        Success,
-        Failed
+        Success
     }
 
     public enum FingerprintDeletePersonResultState
@@ -90,6 +86,8 @@ namespace LORRIVEX.Comms.Devices.Access
     /// </summary>
     public abstract class Terminal
     {
+        /// <summary>Templates per personal ID, as FingerprintUpdate stored them.</summary>
+        private readonly Dictionary<string, string[]> _fingerprints = new Dictionary<string, string[]>();
         private TCP_Client _client;
 
         public CommunicationDebugHandler CommunicationDebug;
@@ -103,7 +101,6 @@ namespace LORRIVEX.Comms.Devices.Access
             TerminalDefinition = terminalDefinition;
             DataEncoding = Encoding.Default;
             ReceivedCommands = new List<string>();
-            Fingerprints = new Dictionary<string, string[]>();
         }
 
         public TerminalDefinition TerminalDefinition { get; private set; }
@@ -129,18 +126,6 @@ namespace LORRIVEX.Comms.Devices.Access
 
         public List<string> ReceivedCommands { get; private set; }
 
-        /// <summary>Templates per personal ID, as FingerprintUpdate stored them.</summary>
-        public Dictionary<string, string[]> Fingerprints { get; private set; }
-
-        public TerminalOperationModes OperationMode { get; private set; }
-
-        /// <summary>What the device answers to the fingerprint commands; set by a test.</summary>
-        public FingerprintDatabaseClearResultState FingerprintDatabaseClearAnswer { get; set; }
-
-        public FingerprintUpdateResultState FingerprintUpdateAnswer { get; set; }
-
-        public FingerprintDeletePersonResultState FingerprintDeletePersonAnswer { get; set; }
-
         public bool Start()
         {
             Stop();
@@ -159,10 +144,9 @@ namespace LORRIVEX.Comms.Devices.Access
             if (_client != null)
             {
                 _client.Close();
-                _client = null;
             }
 
-            return true;
+            return !IsConnected;
         }
 
         public void GetDeviceInformation()
@@ -182,7 +166,6 @@ namespace LORRIVEX.Comms.Devices.Access
 
         public void BeginModeChanged(TerminalOperationModes terminalOperationModes)
         {
-            OperationMode = terminalOperationModes;
             Record("BeginModeChanged", terminalOperationModes);
         }
 
@@ -198,23 +181,22 @@ namespace LORRIVEX.Comms.Devices.Access
 
         public FingerprintDatabaseClearResultState ClearOrInitializeFingerprintDatabase()
         {
-            Fingerprints.Clear();
+            _fingerprints.Clear();
             Record("ClearOrInitializeFingerprintDatabase");
-            return FingerprintDatabaseClearAnswer;
+            return FingerprintDatabaseClearResultState.Success;
         }
 
         public FingerprintUpdateResultState FingerprintUpdate(string personalID, string fiuTemplate1, string fiuTemplate2, string fiuTemplate3, string fiuTemplate4)
         {
-            Fingerprints[personalID] = new[] { fiuTemplate1, fiuTemplate2, fiuTemplate3, fiuTemplate4 };
+            _fingerprints[personalID] = new[] { fiuTemplate1, fiuTemplate2, fiuTemplate3, fiuTemplate4 };
             Record("FingerprintUpdate", personalID, fiuTemplate1, fiuTemplate2, fiuTemplate3, fiuTemplate4);
-            return FingerprintUpdateAnswer;
+            return FingerprintUpdateResultState.Success;
         }
 
         public FingerprintDeletePersonResultState FingerprintDeletePerson(string personalID)
         {
-            Fingerprints.Remove(personalID);
             Record("FingerprintDeletePerson", personalID);
-            return FingerprintDeletePersonAnswer;
+            return _fingerprints.Remove(personalID) ? FingerprintDeletePersonResultState.Success : FingerprintDeletePersonResultState.Failed;
         }
 
         private void Record(string command, params object[] arguments)
@@ -292,26 +274,18 @@ namespace LORRIVEX.Comms.Devices.Access.Results
 {
     public enum FingerprintRequestResultState
     {
-        Accepted,
-        Rejected
     }
 
     public enum FingerprintEnrollmentResultState
     {
-        Accepted,
-        Rejected
     }
 
     public enum BookingRequestResultState
     {
-        Accepted,
-        Rejected
     }
 
     public enum BalancesRequestResultState
     {
-        Accepted,
-        Rejected
     }
 
     public class VerifyInfoGATSTX70Result

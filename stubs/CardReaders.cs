@@ -1,7 +1,8 @@
 // Stand-in for the LORRIVEX card readers/writers library (LORRIVEX.Comms.Devices.CardReader and
 // .CardReadersHelper); it is not that library and drives no reader. A writer on a COM port or a
-// serial number just marks itself open (the 5310 opens the communication it was given), commands
-// are recorded in ReceivedCommands, and events are public delegates a test can invoke.
+// serial number records its opening with how it is reached (the 5310 also opens the communication
+// it was given), commands are recorded in ReceivedCommands, and events are public delegates a test
+// can invoke.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -71,21 +72,17 @@ namespace LORRIVEX.Comms.Devices.CardReader
 
         public string MasterKey { get; set; }
 
-        public bool IsOpen { get; protected set; }
-
         public EventHandler<CardDetectedEventArgs> CardDetected { get; set; }
 
         public CardLostHandler CardLost { get; set; }
 
         public virtual void OpenDevice()
         {
-            IsOpen = true;
             Record("OpenDevice", _connection);
         }
 
         public virtual void CloseDevice()
         {
-            IsOpen = false;
             Record("CloseDevice");
         }
 
@@ -166,7 +163,7 @@ namespace LORRIVEX.Comms.Devices.CardReader
         public override void OpenDevice()
         {
             base.OpenDevice();
-            IsOpen = _communication.Open();
+            _communication.Open();
         }
 
         public override void CloseDevice()

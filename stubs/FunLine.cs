@@ -1,9 +1,9 @@
 // Stand-in for the funline terminals of the outside library LORRIVEX.Comms.Devices.FunLine; it is
 // not that library and speaks no terminal protocol. Start and StartReconnecting connect the
 // terminal's endpoint through the TCP_Client given to the constructor, Stop closes it. Every
-// command stores what it sets and appends one line, its name and arguments, to ReceivedCommands;
-// a command that returns bool reports whether the terminal is connected. Queries answer from the
-// state a test (playing the terminal) puts in the public properties: Bookings, Identification,
+// command appends one line, its name and arguments, to ReceivedCommands; a command that returns
+// bool reports whether the terminal is connected. Queries answer from the state a test (playing
+// the terminal) puts in the public properties: Bookings, Identification,
 // BaptismData, OpenedModeReadFromDevice, the Vendo ...Answer properties. The events are in
 // FunLineEvents.cs.
 using System;
@@ -79,9 +79,6 @@ namespace LORRIVEX.Comms.Devices.FunLine
 
         public Exception LastException { get; set; }
 
-        /// <summary>Date and time last set by SetDateAndTime (or BeginSetTime).</summary>
-        public DateTime? DateAndTime { get; set; }
-
         /// <summary>What GetIdentification answers; set by a test.</summary>
         public TerminalIdentification Identification { get; set; }
 
@@ -154,7 +151,6 @@ namespace LORRIVEX.Comms.Devices.FunLine
 
         public bool SetDateAndTime(DateTime newValue)
         {
-            DateAndTime = newValue;
             Record("SetDateAndTime", newValue);
             return IsConnected;
         }
@@ -338,18 +334,17 @@ namespace LORRIVEX.Comms.Devices.FunLine
 
     public partial class LORRIVEXCentral : Terminal
     {
+        /// <summary>Card permissions per lock, as the permission commands left them.</summary>
+        private readonly Dictionary<ushort, List<CardPermission>> _permissions = new Dictionary<ushort, List<CardPermission>>();
+
         public LORRIVEXCentral(TCP_Client client, byte address, bool isOnline) : base(client, address, isOnline)
         {
-            Permissions = new Dictionary<ushort, List<CardPermission>>();
         }
 
         public override FunLineHelper.TerminalTypes TerminalType
         {
             get { return FunLineHelper.TerminalTypes.Central; }
         }
-
-        /// <summary>Card permissions per lock, as the permission commands left them.</summary>
-        public Dictionary<ushort, List<CardPermission>> Permissions { get; private set; }
 
         public void BeginSendCenterStatus(byte[] cardNumber, string customerMessage, bool accessGranted, Centre.CentreStatus centralState)
         {
@@ -387,10 +382,10 @@ namespace LORRIVEX.Comms.Devices.FunLine
         public void AppendPermissions(ushort lockId, List<CardPermission> cardPermissions)
         {
             List<CardPermission> permissions;
-            if (!Permissions.TryGetValue(lockId, out permissions))
+            if (!_permissions.TryGetValue(lockId, out permissions))
             {
                 permissions = new List<CardPermission>();
-                Permissions[lockId] = permissions;
+                _permissions[lockId] = permissions;
             }
 
             permissions.AddRange(cardPermissions);
@@ -399,14 +394,14 @@ namespace LORRIVEX.Comms.Devices.FunLine
 
         public void OverWriteLockersPermissions(ushort lockId, List<CardPermission> cardPermissions)
         {
-            Permissions[lockId] = new List<CardPermission>(cardPermissions);
+            _permissions[lockId] = new List<CardPermission>(cardPermissions);
             Record("OverWriteLockersPermissions", lockId, cardPermissions);
         }
 
         public void ClearUIDPermissions(ushort lockId, List<CardPermission> cardPermissions)
         {
             List<CardPermission> permissions;
-            if (Permissions.TryGetValue(lockId, out permissions))
+            if (_permissions.TryGetValue(lockId, out permissions))
             {
                 permissions.RemoveAll(x => cardPermissions.Contains(x));
             }
@@ -416,7 +411,7 @@ namespace LORRIVEX.Comms.Devices.FunLine
 
         public void ClearAllPermissions(ushort lockId)
         {
-            Permissions.Remove(lockId);
+            _permissions.Remove(lockId);
             Record("ClearAllPermissions", lockId);
         }
 
@@ -492,13 +487,11 @@ namespace LORRIVEX.Comms.Devices.FunLine
 
         public void BeginSetTime(DateTime dateTime, ushort userCode, uint locationId, uint busId)
         {
-            DateAndTime = dateTime;
             Record("BeginSetTime", dateTime, userCode, locationId, busId);
         }
 
         public void BeginSetTimeWithLockMode(DateTime dateTime, ushort userCode, uint locationId, uint busId, TimeLockMode lockMode)
         {
-            DateAndTime = dateTime;
             Record("BeginSetTimeWithLockMode", dateTime, userCode, locationId, busId, lockMode);
         }
     }
@@ -523,7 +516,6 @@ namespace LORRIVEX.Comms.Devices.FunLine
 
         public LORRIVEXVending6100(TCP_Client client, byte address, bool isOnline) : base(client, address, isOnline)
         {
-            PriceLists = new Dictionary<byte, LORRIVEXVending6100PriceListEntry[]>();
         }
 
         public override FunLineHelper.TerminalTypes TerminalType
@@ -533,9 +525,6 @@ namespace LORRIVEX.Comms.Devices.FunLine
 
         /// <summary>Whether the terminal reports itself disabled; set by a test.</summary>
         public bool VendingTerminalDisabled { get; set; }
-
-        /// <summary>Price lists per price list number, as SetPriceList left them.</summary>
-        public Dictionary<byte, LORRIVEXVending6100PriceListEntry[]> PriceLists { get; private set; }
 
         public bool IsVendingTerminalDisabled()
         {
@@ -574,7 +563,6 @@ namespace LORRIVEX.Comms.Devices.FunLine
 
         public void SetPriceList(byte fileId, LORRIVEXVending6100PriceSource priceDefinition, byte priceListNumber, LORRIVEXVending6100PriceListEntry[] priceList)
         {
-            PriceLists[priceListNumber] = priceList;
             Record("SetPriceList", fileId, priceDefinition, priceListNumber, priceList);
         }
 

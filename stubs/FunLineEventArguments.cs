@@ -179,8 +179,6 @@ namespace LORRIVEX.Comms.Devices.FunLine.Results
 {
     public enum LORRIVEXVendoResultState
     {
-        Ok,
-        Error
     }
 
     public class CardIdentificationResult

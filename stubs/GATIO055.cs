@@ -34,24 +34,12 @@ namespace LORRIVEX.Comms.Devices.GATIO055
 
         public GATIO055Controller(string remoteLocation, uint port, string password, uint readWriteTimeout, uint connectionTimeout)
         {
-            Password = password;
-            ReadWriteTimeout = readWriteTimeout;
             _client = new TCP_Client(remoteLocation, (int)port);
             _client.OpenTimeout = (int)connectionTimeout;
             ReceivedCommands = new List<string>();
         }
 
         public string UniqueId { get; set; }
-
-        public string RemoteLocation { get { return _client.RemoteLocation; } }
-
-        public int Port { get { return _client.Port; } }
-
-        public string Password { get; private set; }
-
-        public uint ReadWriteTimeout { get; private set; }
-
-        public bool IsConnected { get { return _client.IsOpen; } }
 
         public bool ReconnectLoopStarted { get; private set; }
 

@@ -1,7 +1,7 @@
 // Stand-in for the outside LORRIVEX net writer library (LORRIVEX.Comms.Devices.NetWriter and the
 // G7 writer helpers, commands and responses); it is not that library and speaks no protocol.
 // OpenDevice connects the writer's endpoint through TCP_Client; every command it receives while
-// connected is stored and recorded as one line in ReceivedCommands; reads answer from that state
+// connected is recorded as one line in ReceivedCommands; reads answer from what the writes stored
 // or from what a test, playing the device and the card in its field, puts there.
 using System;
 using System.Collections;
@@ -240,6 +240,7 @@ namespace LORRIVEX.Comms.Devices.NetWriter
         private readonly Dictionary<string, byte[]> _desfireFiles = new Dictionary<string, byte[]>();
         private bool _beepOn;
         private bool _relayOn;
+        private bool _transparentModeStarted;
         private List<NetWriterLockerSegmentInfo> _lockerSegments;
         private NetWriterReaderConfiguration _readerConfiguration;
 
@@ -250,12 +251,9 @@ namespace LORRIVEX.Comms.Devices.NetWriter
 
         public LORRIVEXNetWriter(string remoteLocation, uint port, string password, uint readWriteTimeout, uint connectionTimeout)
         {
-            Password = password;
-            ReadWriteTimeout = readWriteTimeout;
             _client = new TCP_Client(remoteLocation, (int)port);
             _client.OpenTimeout = (int)connectionTimeout;
             ReceivedCommands = new List<string>();
-            TemporaryKeys = new Dictionary<byte, string[]>();
             TransparentModeReplies = new Dictionary<string, string>();
         }
 
@@ -273,16 +271,6 @@ namespace LORRIVEX.Comms.Devices.NetWriter
 
         public string UniqueId { get; set; }
 
-        public string RemoteLocation { get { return _client.RemoteLocation; } }
-
-        public int Port { get { return _client.Port; } }
-
-        public string Password { get; private set; }
-
-        public uint ReadWriteTimeout { get; private set; }
-
-        public bool IsConnected { get { return _client.IsOpen; } }
-
         public bool ReconnectLoopStarted { get; private set; }
 
         public List<string> ReceivedCommands { get; private set; }
@@ -299,19 +287,6 @@ namespace LORRIVEX.Comms.Devices.NetWriter
 
         // The card's answer to each transparent-mode request, set by a test.
         public Dictionary<string, string> TransparentModeReplies { get; private set; }
-
-        // What the commands stored.
-        public Dictionary<byte, string[]> TemporaryKeys { get; private set; }
-
-        public DateTime? DateAndTime { get; private set; }
-
-        public bool TransparentModeStarted { get; private set; }
-
-        public bool HFState { get; private set; }
-
-        public string SelectedTag { get; private set; }
-
-        public bool AutomaticReadOfCardData { get; private set; }
 
         public bool OpenDevice()
         {
@@ -431,14 +406,11 @@ namespace LORRIVEX.Comms.Devices.NetWriter
         public void SetTemporaryKeys(byte keyNumber, string keyToSet, string pelnorexSiteKey, string pelnorexKeySet)
         {
             Require("SetTemporaryKeys", keyNumber, keyToSet, pelnorexSiteKey, pelnorexKeySet);
-            TemporaryKeys[keyNumber] = new[] { keyToSet, pelnorexSiteKey, pelnorexKeySet };
         }
 
         public void SetDateAndTime()
         {
-            DateTime now = DateTime.Now;
-            Require("SetDateAndTime", now.ToString("s"));
-            DateAndTime = now;
+            Require("SetDateAndTime");
         }
 
         public void SetCurrentReaderConfiguration(NetWriterReaderConfiguration readerConfiguration)
@@ -523,27 +495,25 @@ namespace LORRIVEX.Comms.Devices.NetWriter
         public void StartTransparentMode()
         {
             Require("StartTransparentMode");
-            TransparentModeStarted = true;
+            _transparentModeStarted = true;
         }
 
         public void StopTransparentMode()
         {
             Require("StopTransparentMode");
-            TransparentModeStarted = false;
-            SelectedTag = null;
+            _transparentModeStarted = false;
         }
 
         public void SetHFState(bool hfState)
         {
             Require("SetHFState", hfState);
-            HFState = hfState;
         }
 
-        // The three transparent-mode calls below do nothing outside transparent mode.
+        // The two transparent-mode queries below answer null outside transparent mode.
         public TransparentModeTagInReaderResponse TransparentModeTagInReader()
         {
             Require("TransparentModeTagInReader");
-            if (!TransparentModeStarted || CardInField == null)
+            if (!_transparentModeStarted || CardInField == null)
             {
                 return null;
             }
@@ -554,16 +524,12 @@ namespace LORRIVEX.Comms.Devices.NetWriter
         public void TransparentModeSelectTag(string dataCarrierUID)
         {
             Require("TransparentModeSelectTag", dataCarrierUID);
-            if (TransparentModeStarted)
-            {
-                SelectedTag = dataCarrierUID;
-            }
         }
 
         public string TransparentModeSendReceive(string data, uint? timeout)
         {
             Require("TransparentModeSendReceive", data, timeout);
-            if (!TransparentModeStarted || data == null)
+            if (!_transparentModeStarted || data == null)
             {
                 return null;
             }
@@ -576,11 +542,8 @@ namespace LORRIVEX.Comms.Devices.NetWriter
             Require("Initialize", restoreFactorySettings, reloadConfigurationFromMemory, enableAutomaticReadOfCardData);
             if (restoreFactorySettings)
             {
-                TemporaryKeys.Clear();
                 _readerConfiguration = null;
             }
-
-            AutomaticReadOfCardData = enableAutomaticReadOfCardData;
         }
 
         public void SetManualDaylightPunchSettings(ushort timeout, byte[] password)

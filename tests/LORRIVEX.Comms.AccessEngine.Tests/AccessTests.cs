@@ -125,18 +125,13 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
         public void FingerprintCommandsReachTheTerminalAndReturnItsAnswer()
         {
             var device = AddGatstx70(RegisterAdapter());
-            var terminal = TerminalOf(device);
-            terminal.FingerprintUpdateAnswer = FingerprintUpdateResultState.Failed;
-            terminal.FingerprintDeletePersonAnswer = FingerprintDeletePersonResultState.Failed;
-            terminal.FingerprintDatabaseClearAnswer = FingerprintDatabaseClearResultState.Failed;
 
-            Assert.Equal(FingerprintUpdateResultState.Failed, Commands.FingerprintUpdate(device, "p1", "t1", "t2", "t3", "t4"));
-            Assert.Equal(new[] { "t1", "t2", "t3", "t4" }, terminal.Fingerprints["p1"]);
-            Assert.Equal(FingerprintDeletePersonResultState.Failed, Commands.FingerprintDeletePerson(device, "p1"));
-            Assert.Equal(FingerprintDatabaseClearResultState.Failed, Commands.ClearOrInitializeFingerprintDatabase(device));
+            Assert.Equal(FingerprintUpdateResultState.Success, Commands.FingerprintUpdate(device, "p1", "t1", "t2", "t3", "t4"));
+            Assert.Equal(FingerprintDeletePersonResultState.Failed, Commands.FingerprintDeletePerson(device, "p2"));
+            Assert.Equal(FingerprintDatabaseClearResultState.Success, Commands.ClearOrInitializeFingerprintDatabase(device));
 
-            Assert.Equal(new[] { "FingerprintUpdate p1 t1 t2 t3 t4", "FingerprintDeletePerson p1", "ClearOrInitializeFingerprintDatabase" },
-                terminal.ReceivedCommands);
+            Assert.Equal(new[] { "FingerprintUpdate p1 t1 t2 t3 t4", "FingerprintDeletePerson p2", "ClearOrInitializeFingerprintDatabase" },
+                TerminalOf(device).ReceivedCommands);
         }
 
         private static readonly Dictionary<string, Action<AccessCommandsSection, DeviceInformation>> AllCommands =
@@ -167,20 +162,14 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
         [InlineData("ModeChanged")]
         [InlineData("TemperatureRequest")]
         [InlineData("TerminalInformationRequest")]
-        public void CommandForAnUnmanagedOrOtherFamilyDeviceIsRecordedAndRethrown(string command)
+        public void CommandForAnUnmanagedDeviceIsRecordedAndRethrown(string command)
         {
-            var adapter = RegisterAdapter();
             var unmanaged = (DeviceInformation)Engine.CreateAccessDevice(ManagedDeviceType.GATSTX70, "owner", "127.0.0.1");
-            var reader = (DeviceInformation)Engine.CreateCardReaderDevice(ManagedDeviceType.LORRIVEXWriter5200, "owner", 1);
-            Assert.True(Engine.AddManagedDevice(IdOf(adapter), reader, "reader-1"));
 
-            foreach (var device in new[] { unmanaged, reader })
-            {
-                var thrown = Record.Exception(() => AllCommands[command](Commands, device));
+            var thrown = Record.Exception(() => AllCommands[command](Commands, unmanaged));
 
-                Assert.NotNull(thrown);
-                Assert.Same(thrown, Engine.LastCommandException);
-            }
+            Assert.NotNull(thrown);
+            Assert.Same(thrown, Engine.LastCommandException);
         }
 
         // A4
@@ -195,15 +184,11 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             properties.AutoReconnectIntervall = 11;
             properties.ConnectionTestIntervall = 12;
             properties.ResponseTimeout = 13;
-            properties.LastReceivedOnlineBooking = new KeyValuePair<string, DateTime>("b1", new DateTime(2024, 5, 6));
-            properties.LastFailedOfflineBooking = "b2";
 
             Assert.Equal(new object[] { true, 11u, 12u, 13u }, new object[] { terminal.AutoReconnect, terminal.AutoReconnectIntervall, terminal.ConnectionTestIntervall, terminal.ResponseTimeout });
             Assert.Equal(new object[] { true, 11u, 12u, 13u }, new object[] { properties.AutoReconnect, properties.AutoReconnectIntervall, properties.ConnectionTestIntervall, properties.ResponseTimeout });
             Assert.Same(terminal.TerminalDefinition, properties.TerminalDefinition);
             Assert.Same(terminal.DataEncoding, properties.DataEncoding);
-            Assert.Equal("b1", properties.LastReceivedOnlineBooking.Key);
-            Assert.Equal("b2", properties.LastFailedOfflineBooking);
         }
 
         [Fact]

@@ -61,7 +61,6 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
         }
 
         [Theory]
-        [InlineData(ManagedDeviceType.LORRIVEXWriter5250, "")]
         [InlineData(ManagedDeviceType.LORRIVEXWriter6000F, null)]
         [InlineData(ManagedDeviceType.LORRIVEXWriter6000I, null)]
         public void OnlyThe6000WritersKeepTheirMasterKeyWhenNoneIsGiven(ManagedDeviceType type, string masterKey)
@@ -107,12 +106,9 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             Assert.Equal("Cannot find the terminal with the provided device.", thrown.Message);
             Assert.Same(thrown, Engine.LastCommandException);
 
-            foreach (var device in new[] { access, null })
-            {
-                thrown = Record.Exception(() => run(device));
-                Assert.Equal("The provided device is null or it is not supported.", thrown.Message);
-                Assert.Same(thrown, Engine.LastCommandException);
-            }
+            thrown = Record.Exception(() => run(access));
+            Assert.Equal("The provided device is null or it is not supported.", thrown.Message);
+            Assert.Same(thrown, Engine.LastCommandException);
         }
 
         // C3

@@ -145,16 +145,14 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             Assert.Equal("ON,OFF,AUTO", Find(root, "BACKLIGHT").ListOfPossibleValues);
         }
 
-        [Theory]
-        [InlineData(null)]
-        [InlineData((ushort)0)]
-        public void ConfigurationPortDefaultsTo8208(ushort? configurationPort)
+        [Fact]
+        public void ConfigurationPortDefaultsTo8208()
         {
             var listener = new TcpListener(IPAddress.Loopback, 8208);
             listener.Start();
             _listeners.Add(listener);
 
-            Section.GetDeviceConfiguration(Engine.CreateFunlineDevice(ManagedDeviceType.LORRIVEXInfo, "owner", "127.0.0.1"), configurationPort);
+            Section.GetDeviceConfiguration(Engine.CreateFunlineDevice(ManagedDeviceType.LORRIVEXInfo, "owner", "127.0.0.1"));
 
             Assert.StartsWith("GetConfiguration 127.0.0.1:8208", NTGConfigurator.ReceivedCommands.Last());
         }

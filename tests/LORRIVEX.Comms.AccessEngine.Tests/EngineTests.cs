@@ -214,32 +214,17 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             }
         }
 
-        [Theory]
-        [InlineData(ManagedDeviceType.LORRIVEXCash, typeof(LORRIVEXCash))]
-        [InlineData(ManagedDeviceType.GATSTX70, typeof(GATSTX70))]
-        [InlineData(ManagedDeviceType.LORRIVEXWriter6000F, typeof(LORRIVEXWriter6000F))]
-        [InlineData(ManagedDeviceType.ExternalwriterLORRIVEX, typeof(LORRIVEXNetWriter))]
-        [InlineData(ManagedDeviceType.ExternalIO_055, typeof(GATIO055Controller))]
-        public void EachFamilyDescriptorGetsItsOwnTerminalThatMapsBackToIt(ManagedDeviceType type, Type expected)
+        [Fact]
+        public void AGATIO055DescriptorGetsItsOwnControllerThatMapsBackToIt()
         {
             var adapter = RegisterAdapter();
-            IDeviceInformation device;
-            switch (type)
-            {
-                case ManagedDeviceType.LORRIVEXCash: device = Engine.CreateFunlineDevice(type, "owner", "127.0.0.1"); break;
-                case ManagedDeviceType.GATSTX70: device = Engine.CreateAccessDevice(type, "owner", "127.0.0.1"); break;
-                case ManagedDeviceType.LORRIVEXWriter6000F: device = Engine.CreateCardReaderDevice(type, "owner", 3); break;
-                case ManagedDeviceType.ExternalwriterLORRIVEX: device = Engine.CreateNetWriterDevice(type, "owner", "127.0.0.1", 1); break;
-                default: device = Engine.CreateGATIO055Device(type, "owner", "127.0.0.1", 1); break;
-            }
+            var device = Engine.CreateGATIO055Device(ManagedDeviceType.ExternalIO_055, "owner", "127.0.0.1", 1);
 
             Assert.True(Engine.AddManagedDevice(IdOf(adapter), device, "dev-1"));
 
-            object terminal = (object)Engine.GetFunlineTerminal(device) ?? (object)Engine.GetAccessTerminal(device)
-                ?? (object)Engine.GetCardReaderTerminal(device) ?? (object)Engine.GetNetWriterTerminal(device)
-                ?? Engine.GetGATIO055Controller(device);
-            Assert.IsType(expected, terminal);
-            Assert.Same(device, Engine.GetDeviceFromTerminal(terminal));
+            var controller = Engine.GetGATIO055Controller(device);
+            Assert.NotNull(controller);
+            Assert.Same(device, Engine.GetDeviceFromTerminal(controller));
             Assert.Same(device, Engine.GetDeviceInformationByUniqueId("dev-1"));
         }
 

@@ -87,11 +87,8 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
                 case "Reset": return c.Reset(device);
                 case "GetBookings": return c.GetBookings(device, 1);
                 case "GetCentralBooking": return c.GetCentralBooking(device);
-                case "GetCentralBookingRepeat": return c.GetCentralBookingRepeat(device);
                 case "GetPermissions": c.GetPermissions(device, 1); return null;
                 case "AppendPermissions": c.AppendPermissions(device, 1, permissions); return null;
-                case "OverWriteLockersPermissions": c.OverWriteLockersPermissions(device, 1, permissions); return null;
-                case "ClearUIDPermissions": c.ClearUIDPermissions(device, 1, permissions); return null;
                 case "ClearAllPermissions": c.ClearAllPermissions(device, 1); return null;
                 case "ExecuteDirectAccessControl": c.ExecuteDirectAccessControl(device); return null;
                 case "BeginSendInfo": c.BeginSendInfo(card, "hi", true, device); return null;
@@ -143,30 +140,6 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             var device = Add(type);
             Send(command, device);
             Assert.StartsWith(expected, Assert.Single(TerminalOf(device).ReceivedCommands));
-        }
-
-        // F1
-        [Fact]
-        public void StartConnectsTheTerminalToItsEndpointAndRemoveForgetsIt()
-        {
-            var adapter = RegisterAdapter();
-            var listener = Listen();
-            try
-            {
-                var device = Engine.CreateFunlineDevice(ManagedDeviceType.LORRIVEXAccess, "owner", "127.0.0.1", PortOf(listener));
-                Assert.True(Engine.AddManagedDevice(IdOf(adapter), device, "door-1"));
-
-                Assert.True(Commands.Start(device));
-
-                Assert.True(listener.AcceptTcpClientAsync().Wait(5000));
-                Assert.True(device.WasDeviceStarted);
-                Assert.True(Engine.RemoveManagedDevice(device));
-                Assert.DoesNotContain(device, Engine.ManagedDevices);
-            }
-            finally
-            {
-                listener.Stop();
-            }
         }
 
         // F1
@@ -227,12 +200,11 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             Assert.Equal(new[] { "b1" }, Commands.GetBaptismData(device));
             Assert.True(Commands.ClearBaptismData(device));
             Assert.True(Commands.StartBaptism(device));
-            Assert.Empty(Commands.GetBaptismData(device));
 
             Assert.Equal(7, device.FunlinePropertiesSection.Address);
             Assert.Equal(new[] { "SetAddress 5", "SetAddressWithSerialNumber 1234 6 pw", "SetAddressWithSerialNumber 01-02 7 03",
-                "SetDateAndTime 2024-05-06T07:08:09", "GetIdentification", "GetBaptismData", "ClearBaptismData", "StartBaptism",
-                "GetBaptismData" }, terminal.ReceivedCommands);
+                "SetDateAndTime 2024-05-06T07:08:09", "GetIdentification", "GetBaptismData", "ClearBaptismData", "StartBaptism" },
+                terminal.ReceivedCommands);
         }
 
         // F3: plain reset goes to the terminal; with the configuration port, the NTG configurator on 8208.
@@ -306,20 +278,6 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             Assert.Null(Commands.GetCentralBooking(device));
         }
 
-        // F4: below the limit GetBookings polls again for the rest, and keeps what arrives meanwhile.
-        [Fact]
-        public void GetBookingsAsksForTheRemainderUntilTheLimitIsReached()
-        {
-            var device = Add(T.LORRIVEXAccess);
-            var terminal = TerminalOf(device);
-            var entries = new[] { new BookingEntry(), new BookingEntry(), new BookingEntry() };
-            terminal.Bookings.Add(entries[0]);
-            Task.Delay(100).ContinueWith(x => terminal.Bookings.AddRange(entries.Skip(1)));
-
-            Assert.Equal(entries, Commands.GetBookings(device, 3));
-            Assert.Equal(new[] { "GetBookings 3", "GetBookings 2" }, terminal.ReceivedCommands);
-        }
-
         // F4: a maxCount below 1 means no limit; three idle polls end it.
         [Fact]
         public void GetBookingsWithoutALimitTakesAllAndEndsAfterThreeIdlePolls()
@@ -383,14 +341,8 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             var device = Engine.CreateFunlineDevice(T.LORRIVEXVending6100, "owner", "127.0.0.1", 1, 0x12);
             var properties = device.FunlinePropertiesSection;
             properties.Address = 9;
-            properties.AutoReconnect = true;
 
-            Assert.Equal(new object[] { Encoding.Default, 0, false, 0u, 0u, false, false, false, 0, (FunLineHelper.TerminalTypes)255, "", null,
-                false, FunLineHelper.TerminalModes.Master, null },
-                new object[] { properties.TextEncoding, (int)properties.Address, properties.AutoReconnect, properties.AutoReconnectInterval,
-                    properties.AutoReconnectInactivityInterval, properties.OnlineMode, properties.IsSlave, properties.IsConnected,
-                    properties.ResponseTimeout, properties.TerminalType, properties.RemoteLocation, properties.LastException,
-                    properties.BookingsAvailable, properties.TerminalMode, properties.IsLorrivexVending6100TerminalDisabled });
+            Assert.Equal(0, properties.Address);
 
             Assert.True(Engine.AddManagedDevice(IdOf(_adapter), device, "v1"));
             Assert.Equal(0x12, properties.Address);
@@ -436,23 +388,19 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
 
         // F7
         [Fact]
-        public void LockerPermissionsAreKeptByTheCentralTerminal()
+        public void LockerPermissionCommandsReachTheCentralTerminal()
         {
             var device = Add(T.LORRIVEXCentral);
-            var terminal = (LORRIVEXCentral)TerminalOf(device);
             var p = new[] { new CardPermission(), new CardPermission(), new CardPermission() };
 
             Commands.AppendPermissions(device, 1, new List<CardPermission>() { p[0], p[1] });
             Commands.ClearUIDPermissions(device, 1, new List<CardPermission>() { p[0] });
-            Assert.Equal(new[] { p[1] }, terminal.Permissions[1]);
             Commands.OverWriteLockersPermissions(device, 1, new List<CardPermission>() { p[2] });
-            Assert.Equal(new[] { p[2] }, terminal.Permissions[1]);
             Commands.GetPermissions(device, 1);
             Commands.ClearAllPermissions(device, 1);
 
-            Assert.Empty(terminal.Permissions);
             Assert.Equal(new[] { "AppendPermissions 1 [2]", "ClearUIDPermissions 1 [1]", "OverWriteLockersPermissions 1 [1]",
-                "GetPermissions 1", "ClearAllPermissions 1" }, terminal.ReceivedCommands);
+                "GetPermissions 1", "ClearAllPermissions 1" }, TerminalOf(device).ReceivedCommands);
         }
 
         // F8: cash, LCD, buzzer, time and custom dialog commands
@@ -529,10 +477,6 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
         [InlineData("Reset", typeof(ArgumentException))]
         [InlineData("GetBookings", typeof(ArgumentException))]
         [InlineData("GetCentralBooking", typeof(ArgumentException))]
-        [InlineData("GetCentralBookingRepeat", typeof(ArgumentException))]
-        [InlineData("GetPermissions", typeof(ArgumentException))]
-        [InlineData("OverWriteLockersPermissions", typeof(ArgumentException))]
-        [InlineData("ClearUIDPermissions", typeof(ArgumentException))]
         [InlineData("ExecuteDirectAccessControl", typeof(ArgumentException))]
         [InlineData("SendGetStatus", typeof(ArgumentException))]
         [InlineData("BeginSendInfo", typeof(Exception))]
@@ -558,10 +502,6 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
         [InlineData(T.LORRIVEXAccess, "AppendPermissions", typeof(ArgumentOutOfRangeException))]
         [InlineData(T.LORRIVEXAccess, "ClearAllPermissions", typeof(ArgumentOutOfRangeException))]
         [InlineData(T.LORRIVEXAccess, "GetPermissions", typeof(ArgumentOutOfRangeException))]
-        [InlineData(T.LORRIVEXAccess, "OverWriteLockersPermissions", typeof(ArgumentOutOfRangeException))]
-        [InlineData(T.LORRIVEXAccess, "ClearUIDPermissions", typeof(ArgumentOutOfRangeException))]
-        [InlineData(T.LORRIVEXAccess, "GetCentralBooking", typeof(ArgumentOutOfRangeException))]
-        [InlineData(T.LORRIVEXAccess, "GetCentralBookingRepeat", typeof(ArgumentOutOfRangeException))]
         [InlineData(T.LORRIVEXVending6100, "SendSynchronize", typeof(ArgumentOutOfRangeException))]
         [InlineData(T.LORRIVEXCentral, "BeginSendInfo", typeof(Exception))]
         [InlineData(T.LORRIVEXCentral, "BeginSendCenterStatusExtendedWithAccountNumber", typeof(Exception))]

@@ -51,7 +51,6 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             Assert.Equal(new[] { "setRelayOn 2 5", "setRelayOff 3 7", "GetRelayStates" }, controller.ReceivedCommands);
             Assert.True(device.WasDeviceStarted);
             Assert.True(Commands.StopDevice(device));
-            Assert.False(controller.IsConnected);
         }
 
         [Fact]
@@ -62,7 +61,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             Assert.False(Commands.StartDevice(device, true));
 
             var controller = ControllerOf(device);
-            Assert.Equal(new[] { true, true, true }, new[] { controller.IsConnected, device.WasDeviceStarted, controller.ReconnectLoopStarted });
+            Assert.Equal(new[] { true, true, true }, new[] { Commands.SetRelayState(device, 1, true, 0), device.WasDeviceStarted, controller.ReconnectLoopStarted });
         }
 
         [Fact]

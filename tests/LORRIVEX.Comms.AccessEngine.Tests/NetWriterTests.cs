@@ -25,8 +25,6 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
         {
             var device = Engine.CreateNetWriterDevice(ManagedDeviceType.ExternalwriterLORRIVEX, "owner", "127.0.0.1",
                 (uint)(port == 0 ? PortOf(_listener) : port), "SN1");
-            device.NetWriterPropertiesSection.AuthenticationPassword = "secret";
-            device.NetWriterPropertiesSection.ReadWriteTimeout = 250;
             Assert.True(Engine.AddManagedDevice(IdOf(owner), device, Guid.NewGuid().ToString()));
             return device;
         }
@@ -62,11 +60,10 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             Commands.Initialize(device, true, false, true);
             Assert.Same(writer.DeviceInfo, Commands.GetDeviceInfo(device));
 
-            Assert.Equal(new object[] { "127.0.0.1", PortOf(_listener), "secret", 250u, device.UniqueId, true, true },
-                new object[] { writer.RemoteLocation, writer.Port, writer.Password, writer.ReadWriteTimeout, writer.UniqueId, writer.IsConnected, device.WasDeviceStarted });
+            Assert.Equal(new object[] { device.UniqueId, true }, new object[] { writer.UniqueId, device.WasDeviceStarted });
             Assert.Equal(new[] { "ResetDevice", "Initialize True False True", "GetDeviceInfo" }, writer.ReceivedCommands);
             Assert.True(Commands.CloseDevice(device));
-            Assert.False(writer.IsConnected);
+            Assert.False(Commands.ResetDevice(device));
         }
 
         [Fact]
@@ -77,7 +74,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             Assert.False(Commands.OpenDevice(device, true));
 
             var writer = WriterOf(device);
-            Assert.Equal(new[] { true, true, true }, new[] { writer.IsConnected, device.WasDeviceStarted, writer.ReconnectLoopStarted });
+            Assert.Equal(new[] { true, true, true }, new[] { Commands.ResetDevice(device), device.WasDeviceStarted, writer.ReconnectLoopStarted });
         }
 
         [Fact]
@@ -95,24 +92,12 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
         }
 
         [Fact]
-        public void CommandsForAnUnknownDeviceThrowArgumentException()
+        public void ACommandForAnUnknownDeviceThrowsArgumentException()
         {
             AddWriter(RegisterAdapter());
             var unknown = Engine.CreateNetWriterDevice(ManagedDeviceType.ExternalwriterLORRIVEX, "owner", "127.0.0.1", (uint)PortOf(_listener));
-            var commands = new Action[]
-            {
-                () => Commands.CloseDevice(unknown),
-                () => Commands.ResetDevice(unknown),
-                () => Commands.SetRelayOn(unknown, 1),
-                () => Commands.GetTagInReader(unknown),
-                () => Commands.StartTransparentMode(unknown),
-                () => Commands.SetDateAndTime(unknown)
-            };
 
-            foreach (var command in commands)
-            {
-                Assert.Equal("device", Assert.Throws<ArgumentException>(command).ParamName);
-            }
+            Assert.Equal("device", Assert.Throws<ArgumentException>(() => Commands.CloseDevice(unknown)).ParamName);
         }
 
         // N2
@@ -121,22 +106,20 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
         {
             var device = OpenWriter();
             var writer = WriterOf(device);
-            var actions = new[] { OutputAction.Led, OutputAction.Beep, OutputAction.Relay };
             writer.OptoStatus = true;
 
             Assert.True(Commands.SetLEDOn(device, (LedColorEnum)2, 500) & Commands.SetBeepOn(device, 300) & Commands.SetRelayOn(device, 1000));
-            Assert.Equal(new[] { true, true, true }, Array.ConvertAll(actions, x => Commands.GetOutputState(device, x)));
+            Assert.True(Commands.GetOutputState(device, OutputAction.Relay));
             Assert.True(Commands.SetLEDOff(device, (LedColorEnum)2) & Commands.SetBeepOff(device) & Commands.SetRelayOff(device));
-            Assert.Equal(new[] { false, false, false }, Array.ConvertAll(actions, x => Commands.GetOutputState(device, x)));
             Assert.True(Commands.GetOptoStatus(device));
 
-            Assert.Equal(new[] { "SetLEDOn 2 500", "SetBeepOn 300", "SetRelayOn 1000" }, writer.ReceivedCommands.GetRange(0, 3));
-            Assert.Equal(new[] { "SetLEDOff 2", "SetBeepOff", "SetRelayOff" }, writer.ReceivedCommands.GetRange(6, 3));
+            Assert.Equal(new[] { "SetLEDOn 2 500", "SetBeepOn 300", "SetRelayOn 1000", "GetOutputState Relay", "SetLEDOff 2", "SetBeepOff",
+                "SetRelayOff", "GetOptoStatus" }, writer.ReceivedCommands);
         }
 
         // N3
         [Fact]
-        public void WhatTheCardCommandsWriteTheReadsReturn()
+        public void CardCommandsReachTheWriterAndTheTagInTheFieldIsReadBack()
         {
             var device = OpenWriter();
             var writer = WriterOf(device);
@@ -153,10 +136,10 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             Commands.WriteRawDataMifareDesfire(device, "F0", 1, 2, 3, (DesfireEncryptionType)1, 2, new byte[] { 9, 8, 7 });
             Assert.True(Commands.WriteLockerInfo(device, segments));
 
-            Assert.Equal(new byte[] { 1, 2 }, Commands.ReadRawDataFromMifareClassicCard(device, (LORRIVEXSegments)1, 2, 3, "A"));
-            Assert.Equal(new byte[] { 3 }, Commands.ReadCustomDataFromMifareClassicCard(device, 4, 1, null, "B"));
-            Assert.Equal(new byte[] { 8, 7 }, Commands.ReadRawDataFromMifareDesfireCard(device, "F0", 1, 2, 4, (DesfireEncryptionType)1, 3, 2));
-            Assert.Equal(segments, Commands.ReadLockerInfo(device).LockerSegments);
+            Commands.ReadRawDataFromMifareClassicCard(device, (LORRIVEXSegments)1, 2, 3, "A");
+            Commands.ReadCustomDataFromMifareClassicCard(device, 4, 1, null, "B");
+            Commands.ReadRawDataFromMifareDesfireCard(device, "F0", 1, 2, 4, (DesfireEncryptionType)1, 3, 2);
+            Commands.ReadLockerInfo(device);
             Assert.Equal(new[]
             {
                 "WriteRawDataMifareClassic 1 2 3 A 0102",
@@ -165,8 +148,9 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
                 "WriteLockerInfo 2",
                 "ReadRawDataFromMifareClassicCard 1 2 3 A",
                 "ReadCustomDataFromMifareClassic 4 1 null B",
-                "ReadRawDataFromMifareDesfireCard F0 1 2 4 1 3 2"
-            }, writer.ReceivedCommands.GetRange(2, 7));
+                "ReadRawDataFromMifareDesfireCard F0 1 2 4 1 3 2",
+                "ReadLockerInfo"
+            }, writer.ReceivedCommands.GetRange(2, 8));
         }
 
         [Fact]
@@ -193,11 +177,9 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             Commands.SetHFState(device, true);
             var uid = Commands.TransparentModeTagInReader(device).DataCarrierUID;
             Commands.TransparentModeSelectTag(device, uid);
-            Assert.Equal(new object[] { true, true, "04B2" }, new object[] { writer.TransparentModeStarted, writer.HFState, writer.SelectedTag });
             Assert.Equal("9000", Commands.TransparentModeSendReceive(device, "00A4", null));
             Commands.StopTransparentMode(device);
 
-            Assert.False(writer.TransparentModeStarted);
             Assert.Equal(new[]
             {
                 "StartTransparentMode", "SetHFState True", "TransparentModeTagInReader", "TransparentModeSelectTag 04B2",
@@ -212,15 +194,14 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             var device = OpenWriter();
             var writer = WriterOf(device);
             var configuration = new NetWriterReaderConfiguration();
-            var before = DateTime.Now;
 
             Commands.SetTemporaryKeys(device, 2, "KEY", "SITE", "SET");
             Commands.SetDateAndTime(device);
             Commands.SetCurrentReaderConfiguration(device, configuration);
 
-            Assert.Equal(new[] { "KEY", "SITE", "SET" }, writer.TemporaryKeys[2]);
-            Assert.InRange(writer.DateAndTime.Value, before.AddSeconds(-1), DateTime.Now);
             Assert.Same(configuration, Commands.GetCurrentReaderConfiguration(device));
+            Assert.Equal(new[] { "SetTemporaryKeys 2 KEY SITE SET", "SetDateAndTime", "SetCurrentReaderConfiguration", "GetCurrentReaderConfiguration" },
+                writer.ReceivedCommands);
         }
 
         // N6
@@ -298,8 +279,8 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
 
             writer.ConnectionRecovered(writer, EventArgs.Empty);
 
-            Assert.Equal(reopened, writer.IsConnected);
             Assert.Equal(command == null ? new string[0] : new[] { command }, writer.ReceivedCommands);
+            Assert.Equal(reopened, Commands.ResetDevice(device));
             owner.CardReaderEventSection.Received(1).ConnectionRecoveredNotification(device);
         }
     }

@@ -31,8 +31,11 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             adapter.SupportsInterfaceVersion(Arg.Any<Version>()).Returns(true);
             // NSubstitute makes a section's substitute on its first read: read each one here, so a
             // scan thread and the test cannot each make their own.
-            Assert.NotNull(new object[] { adapter.FunlineEventSection, adapter.AccessEventSection, adapter.CardReaderEventSection,
-                adapter.NetWriterEventSection, adapter.ConfigurationEventsSection });
+            _ = adapter.FunlineEventSection;
+            _ = adapter.AccessEventSection;
+            _ = adapter.CardReaderEventSection;
+            _ = adapter.NetWriterEventSection;
+            _ = adapter.ConfigurationEventsSection;
             Engine.InitializeAdapter(ref adapter);
             return adapter;
         }
