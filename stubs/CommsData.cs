@@ -1,6 +1,5 @@
 // Stand-in for the plain data types of the outside LORRIVEX.Comms.Data library that the funline
 // commands take; it is not that library. Settable data, no logic beyond folding two flags.
-using System;
 
 namespace LORRIVEX.Comms.Data
 {

@@ -1,7 +1,6 @@
 // Stand-in for the data types of the outside funline terminal library (LORRIVEX.Comms.Devices.FunLine:
 // helper enums, bookings, identification, command results and control data); it is not that
 // library. Plain data: what a test playing the terminal hands back through the terminal stand-ins.
-using System;
 
 namespace LORRIVEX.Comms.Devices.FunLine
 {
