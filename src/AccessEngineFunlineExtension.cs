@@ -1,3 +1,4 @@
+using System;
 using LORRIVEX.Comms.Data;
 using LORRIVEX.Comms.AccessEngine.Data;
 using LORRIVEX.Comms.Devices.FunLine;
@@ -6,6 +7,7 @@ using LORRIVEX.Comms.Devices.G7;
 using LORRIVEX.Comms.AccessEngine.Data.SpecificInterfaces;
 using LORRIVEX.Utils;
 using LORRIVEX.Comms.Devices.FunLine.Dialogs;
+using LORRIVEX.Logging;
 
 namespace LORRIVEX.Comms.AccessEngine
 {
@@ -21,12 +23,23 @@ namespace LORRIVEX.Comms.AccessEngine
 			var engine = AccessEngine.Instance;
 			if (engine != null)
 			{
-				// Every adapter gets the data, whatever the device's CreatedByAdapter says. There
-				// is no try around each adapter, so an exception from one adapter skips the
-				// remaining ones and propagates to the terminal that raised the event.
+				// The device's owner gets the data, or every adapter when the device notifies all
+				// or has no recorded creator; each call has its own try, as in the other handlers.
+				IDeviceInformation deviceInfo = engine.GetDeviceFromTerminal(sender);
 				foreach (var pair in engine.Adapters)
 				{
-					pair.Value.DataReceivedVending6100Notification(sender, e);
+					if (deviceInfo != null && (deviceInfo.SendNotificationsToAllAdapters || deviceInfo.CreatedByAdapter == pair.Key || deviceInfo.CreatedByAdapter == Guid.Empty))
+					{
+						try
+						{
+							pair.Value.DataReceivedVending6100Notification(sender, e);
+						}
+						catch (Exception ex)
+						{
+							ApplicationLogger.LogError("", ex);
+							engine.LastEventException = ex;
+						}
+					}
 				}
 			}
 		}

@@ -17,7 +17,7 @@ namespace LORRIVEX.Comms.AccessEngine
 
             foreach (var adapter in AccessEngine.Instance.Adapters)
             {
-                if (deviceInformation.SendNotificationsToAllAdapters || deviceInformation.CreatedByAdapter == adapter.Key || deviceInformation.CreatedByAdapter == Guid.Empty)
+                if (deviceInformation != null && (deviceInformation.SendNotificationsToAllAdapters || deviceInformation.CreatedByAdapter == adapter.Key || deviceInformation.CreatedByAdapter == Guid.Empty))
                 {
                     try
                     {
@@ -47,7 +47,7 @@ namespace LORRIVEX.Comms.AccessEngine
 
             foreach (var adapter in AccessEngine.Instance.Adapters)
             {
-                if (deviceInformation.SendNotificationsToAllAdapters || deviceInformation.CreatedByAdapter == adapter.Key || deviceInformation.CreatedByAdapter == Guid.Empty)
+                if (deviceInformation != null && (deviceInformation.SendNotificationsToAllAdapters || deviceInformation.CreatedByAdapter == adapter.Key || deviceInformation.CreatedByAdapter == Guid.Empty))
                 {
                     try
                     {
@@ -74,7 +74,7 @@ namespace LORRIVEX.Comms.AccessEngine
 
             foreach (var adapter in AccessEngine.Instance.Adapters)
             {
-                if (deviceInformation.SendNotificationsToAllAdapters || deviceInformation.CreatedByAdapter == adapter.Key || deviceInformation.CreatedByAdapter == Guid.Empty)
+                if (deviceInformation != null && (deviceInformation.SendNotificationsToAllAdapters || deviceInformation.CreatedByAdapter == adapter.Key || deviceInformation.CreatedByAdapter == Guid.Empty))
                 {
                     try
                     {
@@ -96,8 +96,7 @@ namespace LORRIVEX.Comms.AccessEngine
         {
             IDeviceInformation deviceInformation = AccessEngine.Instance.GetDeviceFromTerminal(sender);
 
-            // Only this handler checks for a missing device. When GetDeviceFromTerminal returns
-            // null, nothing is notified or journaled.
+            // When GetDeviceFromTerminal returns null, nothing is notified or journaled.
             if (deviceInformation != null)
             {
                 foreach (var adapter in AccessEngine.Instance.Adapters)

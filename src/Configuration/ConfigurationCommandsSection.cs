@@ -313,17 +313,15 @@ namespace LORRIVEX.Comms.AccessEngine.Configuration
         /// <param name="udpPort">The device port to be used to send the command. The default value is 8216.</param>
         public void BroadcastTimeWithCustomTime(bool enableUtc, DateTime customTime, int udpPort = 8216)
         {
-            // These settings are written before the lock is taken, so a concurrent call on this
-            // section can overwrite them before the signals below are generated.
-            TimeSynchronizer.Instance.UTCModeEnabled = enableUtc;
-            TimeSynchronizer.Instance.UDPPort = udpPort;
-            // The broadcast methods do not touch Targets or UseTcpIpProtocol, so whatever an
-            // earlier call left on the singleton stays in effect.
-            TimeSynchronizer.Instance.UDPMode = TimeSynchronizer.UDPModes.BroadcastSyncSignal;
-            TimeSynchronizer.Instance.CustomTime = customTime;
-
             lock (this)
             {
+                TimeSynchronizer.Instance.UTCModeEnabled = enableUtc;
+                TimeSynchronizer.Instance.UDPPort = udpPort;
+                // The broadcast methods do not touch Targets or UseTcpIpProtocol, so whatever an
+                // earlier call left on the singleton stays in effect.
+                TimeSynchronizer.Instance.UDPMode = TimeSynchronizer.UDPModes.BroadcastSyncSignal;
+                TimeSynchronizer.Instance.CustomTime = customTime;
+
                 foreach (System.Net.NetworkInformation.NetworkInterface net in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces())
                 {
                     if (net.OperationalStatus == System.Net.NetworkInformation.OperationalStatus.Up && net.NetworkInterfaceType != System.Net.NetworkInformation.NetworkInterfaceType.Loopback)
@@ -351,18 +349,17 @@ namespace LORRIVEX.Comms.AccessEngine.Configuration
         /// <param name="timeServer">The uri of the time server.</param>
         public void BroadcastTimeWithNtp(bool enableUtc, string timeServer, int timeServerPort = 123, int timeServerTimeout = 5000, int udpPort = 8216)
         {
-            // As in the custom-time broadcast, the singleton is configured outside the lock.
-            TimeSynchronizer.Instance.TimeServer = timeServer;
-            TimeSynchronizer.Instance.TimeServerPort = timeServerPort;
-            TimeSynchronizer.Instance.TimeServerTimeout = timeServerTimeout;
-            TimeSynchronizer.Instance.UTCModeEnabled = enableUtc;
-            TimeSynchronizer.Instance.UDPPort = udpPort;
-            TimeSynchronizer.Instance.UDPMode = TimeSynchronizer.UDPModes.BroadcastSyncSignal;
-            // Clears any custom time left by an earlier call so the time server value is used.
-            TimeSynchronizer.Instance.CustomTime = DateTime.MinValue;
-
             lock (this)
             {
+                TimeSynchronizer.Instance.TimeServer = timeServer;
+                TimeSynchronizer.Instance.TimeServerPort = timeServerPort;
+                TimeSynchronizer.Instance.TimeServerTimeout = timeServerTimeout;
+                TimeSynchronizer.Instance.UTCModeEnabled = enableUtc;
+                TimeSynchronizer.Instance.UDPPort = udpPort;
+                TimeSynchronizer.Instance.UDPMode = TimeSynchronizer.UDPModes.BroadcastSyncSignal;
+                // Clears any custom time left by an earlier call so the time server value is used.
+                TimeSynchronizer.Instance.CustomTime = DateTime.MinValue;
+
                 foreach (System.Net.NetworkInformation.NetworkInterface net in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces())
                 {
                     if (net.OperationalStatus == System.Net.NetworkInformation.OperationalStatus.Up && net.NetworkInterfaceType != System.Net.NetworkInformation.NetworkInterfaceType.Loopback)

@@ -189,6 +189,9 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
         public void ChangedValueIsSavedAndReadBack()
         {
             int port = Endpoint();
+            // A group with no items on the device is read without SubItems; the save goes on.
+            NTGConfigurator.ConfigurationXml["127.0.0.1:" + port] = "<CONFIGURATION><INFO /><DISPLAY>"
+                + "<BRIGHTNESS TYPE=\"FIELD\" DATATYPE=\"BYTE\" MINVALUE=\"10\" MAXVALUE=\"100\">80</BRIGHTNESS></DISPLAY></CONFIGURATION>";
             var device = Engine.CreateFunlineDevice(ManagedDeviceType.LORRIVEXAccess, "owner", "127.0.0.1");
             var root = Section.GetDeviceConfiguration(device, (ushort)port).Configuration;
             Find(root, "BRIGHTNESS").Value = "50";
@@ -284,6 +287,24 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             Assert.Equal(settings, string.Format("{0} targets={1} port={2} utc={3} tcp={4} time={5:O} server={6}:{7}",
                 sync.UDPMode, string.Join(",", sync.Targets), sync.UDPPort, sync.UTCModeEnabled, sync.UseTcpIpProtocol, sync.CustomTime, sync.TimeServer, sync.TimeServerPort));
             Assert.Equal(LocalIPv4().Select(x => "GenerateSyncSignal " + x + " " + settings), sync.ReceivedCommands.Skip(before));
+        }
+
+        [Theory]
+        [InlineData("BroadcastTimeWithCustomTime")]
+        [InlineData("BroadcastTimeWithNtp")]
+        public void BroadcastLeavesTheSynchronizerAloneWhileAnotherTimeCommandRuns(string command)
+        {
+            var sync = TimeSynchronizer.Instance;
+            sync.UDPPort = 1;
+            System.Threading.Tasks.Task broadcast;
+            lock (Section)
+            {
+                broadcast = System.Threading.Tasks.Task.Run(() => RunTimeCommand(command, null));
+                Thread.Sleep(300);
+                Assert.Equal(1, sync.UDPPort);
+            }
+            broadcast.Wait();
+            Assert.Equal(8300, sync.UDPPort);
         }
 
         [Theory]

@@ -147,6 +147,27 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             Assert.Same(failure, Engine.LastEventException);
         }
 
+        [Fact]
+        public void VendingDataForAllAdaptersKeepsToTheOwnerUnlessAllAreNotifiedAndSurvivesAThrowingAdapter()
+        {
+            var other = RegisterAdapter();
+            var owner = RegisterAdapter();
+            var device = Add(ManagedDeviceType.LORRIVEXVending6100, owner);
+            var terminal = Engine.GetFunlineTerminal(device);
+            var data = new DataReceivedVending6100EventArguments();
+            var failure = new InvalidOperationException("adapter failed");
+            other.When(x => x.DataReceivedVending6100Notification(terminal, data)).Do(x => { throw failure; });
+            var extension = (AccessEngineFunlineExtension)Engine.FunlineCommandsSection;
+
+            extension.AccessEngine_DataReceivedToAllAdapters(terminal, data);
+            other.DidNotReceiveWithAnyArgs().DataReceivedVending6100Notification(null, null);
+
+            ((DeviceInformation)device).SendNotificationsToAllAdapters = true;
+            extension.AccessEngine_DataReceivedToAllAdapters(terminal, data);
+            owner.Received(2).DataReceivedVending6100Notification(terminal, data);
+            Assert.Same(failure, Engine.LastEventException);
+        }
+
         [Theory]
         [InlineData(OpenedModeChange.On, null, OpenedMode.Off, OpenedModeChange.None, OpenedMode.Off)]
         [InlineData(OpenedModeChange.Off, null, OpenedMode.Off, OpenedModeChange.None, OpenedMode.Access)]

@@ -242,6 +242,21 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             Assert.Same(failure, Engine.LastEventException);
         }
 
+        [Fact]
+        public void ReaderEventsFromASenderTheEngineDoesNotManageNotifyNobody()
+        {
+            var owner = RegisterAdapter();
+            AddWriter(owner);
+            var extension = new AccessEngineNetWriterExtension();
+            var stranger = new object();
+
+            extension.NetWriterSection_CardDetected(stranger, new CardDetectedEventArgs());
+            extension.NetWriterSection_CardLost(stranger, EventArgs.Empty);
+            extension.NetWriterSection_ConnectionRecovered(stranger, EventArgs.Empty);
+
+            Assert.Empty(owner.NetWriterEventSection.ReceivedCalls());
+        }
+
         [Theory]
         [InlineData(NetWriterMode.Standard, NetWriterPunchType.AutomaticDaylightPunch, false, null)]
         [InlineData(NetWriterMode.ValueAdd, NetWriterPunchType.AutomaticDaylightPunch, true, null)]

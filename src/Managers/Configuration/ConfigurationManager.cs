@@ -244,7 +244,7 @@ namespace LORRIVEX.Comms.AccessEngine.Managers.Configuration
         {
             if (configurationItem.IsGroup)
             {
-                if (node.ChildNodes != null)
+                if (node.ChildNodes != null && configurationItem.SubItems != null)
                 {
                     List<ConfigurationItem> usedItems = new List<ConfigurationItem>();
                     foreach (XmlNode childNode in node.ChildNodes)
