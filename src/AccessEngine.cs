@@ -144,10 +144,10 @@ namespace LORRIVEX.Comms.AccessEngine
 			{
 			    lock (this)
 			    {
-			        // Union yields each distinct descriptor once. The query is evaluated lazily,
-			        // so the dictionaries are read when the result is enumerated.
+			        // Union yields each distinct descriptor once. The list is built inside the lock,
+			        // so later changes to the dictionaries do not reach the result.
 			        return _funlineDevices.Keys.Union(_accessDevices.Keys).Union(_cardReaderDevices.Keys).Union(_netWriterDevices.Keys)
-			            .Union(_lorrivexIo055Devices.Keys).Union(_mobileDevices.Keys);
+			            .Union(_lorrivexIo055Devices.Keys).Union(_mobileDevices.Keys).ToList();
 			    }
 			}
 		}
@@ -1834,18 +1834,20 @@ namespace LORRIVEX.Comms.AccessEngine
 		public void InitializeAdapters(string adapterLocation)
 		{
 			// Loads adapters from adapterLocation, taken relative to the folder of this assembly.
-			// Every existing registration is cleared first. Folders are walked breadth-first, so
-			// DLLs at the top level load before those in subfolders. Failures are logged per type
-			// and per file and never thrown.
+			// Every registered adapter is stopped, as Stop does, and the registry cleared first.
+			// Folders are walked breadth-first, so DLLs at the top level load before those in
+			// subfolders. Failures are logged per type and per file and never thrown.
 			lock (this)
 			{
 				// LoadFile does not look in the adapter folders for dependencies, so the resolver
-				// below searches for them.
+				// below searches for them. It is registered once, however often this runs.
+				AppDomain.CurrentDomain.AssemblyResolve -= new ResolveEventHandler(CurrentDomain_AssemblyResolve);
 				AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(CurrentDomain_AssemblyResolve);
 
 				Queue<string> directoryQueue = new Queue<string>();
 				try
 				{
+					Stop();
 					Adapters.Clear();
 
 					string directory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);

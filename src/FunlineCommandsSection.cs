@@ -258,8 +258,8 @@ namespace LORRIVEX.Comms.AccessEngine
                             if (terminal is LORRIVEXTime)
                             {
                                 // The telnet restart runs as a background task, so true here only
-                                // means the restart was scheduled. Failures inside that task never
-                                // reach this method or LastCommandException.
+                                // means the restart was scheduled. Failures inside that task are
+                                // logged there and never reach this method or LastCommandException.
                                 RestartTimeDevice(terminal.RemoteLocation);
                                 retVal = true;
                             }
@@ -1379,7 +1379,10 @@ namespace LORRIVEX.Comms.AccessEngine
                             ApplicationLogger.LogError("Unable to login with telnet to the LORRIVEXTime on " + remoteAddress);
                     }
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    ApplicationLogger.LogError("Unable to restart the LORRIVEXTime on " + remoteAddress, ex);
+                }
             });
         }
 

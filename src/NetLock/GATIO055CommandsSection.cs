@@ -69,9 +69,10 @@ namespace LORRIVEX.Comms.AccessEngine.NetLock
 
             lock (this)
             {
-                // No null check or catch here, unlike StartDevice, so a missing controller or a
-                // failing stop reaches the caller as an exception.
-                result = AccessEngine.Instance.GetGATIO055Controller(device).StopDevice();
+                // A missing controller gives false. There is no catch here, unlike StartDevice, so
+                // a failing stop reaches the caller as an exception.
+                var controller = AccessEngine.Instance.GetGATIO055Controller(device);
+                result = controller != null && controller.StopDevice();
             }
 
             return result;

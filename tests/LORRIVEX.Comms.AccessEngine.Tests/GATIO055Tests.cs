@@ -87,7 +87,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             Assert.Null(Commands.GetRelayStates(unknown));
             Assert.False(Commands.SetRelayState(unknown, 1, true, 0));
             Assert.False(Commands.SetRelayState(unknown, 1, false, 0));
-            Assert.Throws<NullReferenceException>(() => Commands.StopDevice(unknown));
+            Assert.False(Commands.StopDevice(unknown));
         }
     }
 }

@@ -175,7 +175,9 @@ namespace LORRIVEX.Comms.AccessEngine.Managers.DeviceScanner
 
         private void networkScanner_ScanCompletedAsync(int deviceFoundCount, DeviceConfiguration[] devices, int interfaceIndex, int interfacesCount)
         {
-            _scannerInProgress = false;
+            // As in the blocking scan, the scan is done after its last interface.
+            if (interfaceIndex == interfacesCount)
+                _scannerInProgress = false;
         }
 
         /// <summary>
