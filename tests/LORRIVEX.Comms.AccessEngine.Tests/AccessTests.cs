@@ -31,7 +31,6 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             return (GATSTX70)Engine.GetAccessTerminal(device);
         }
 
-        // A1
         [Fact]
         public void AddedGatstx70CarriesTheDescriptorAndStartsStopsAgainstItsEndpoint()
         {
@@ -86,7 +85,6 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             Assert.NotNull(device.AccessPropertiesSection.LastException);
         }
 
-        // A2
         [Fact]
         public void TerminalCommandsReachTheTerminal()
         {
@@ -120,7 +118,6 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             Assert.Equal(new[] { "BeginUpgrade" }, TerminalOf(device).ReceivedCommands);
         }
 
-        // A3
         [Fact]
         public void FingerprintCommandsReachTheTerminalAndReturnItsAnswer()
         {
@@ -172,7 +169,6 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             Assert.Same(thrown, Engine.LastCommandException);
         }
 
-        // A4
         [Fact]
         public void PropertiesSectionSettingsReachTheTerminalAndReadBack()
         {
@@ -201,7 +197,6 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             Assert.Throws<Exception>(() => properties.ResponseTimeout = 1);
         }
 
-        // A5
         [Theory]
         [InlineData(false)]
         [InlineData(true)]

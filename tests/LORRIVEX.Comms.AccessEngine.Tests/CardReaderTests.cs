@@ -28,7 +28,6 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             return (LORRIVEXWriter)Engine.GetCardReaderTerminal(device);
         }
 
-        // C1
         [Theory]
         [InlineData(ManagedDeviceType.LORRIVEXWriter5200, typeof(LORRIVEXWriter5200), 2, "", "COM2 9600")]
         [InlineData(ManagedDeviceType.LORRIVEXWriter5250, typeof(LORRIVEXWriter5250), 3, "", "COM3 38400")]
@@ -70,7 +69,6 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             Assert.Equal(masterKey, ReaderOf(device).MasterKey);
         }
 
-        // C2
         [Fact]
         public void CommandsReachTheWriter()
         {
@@ -111,7 +109,6 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             Assert.Same(thrown, Engine.LastCommandException);
         }
 
-        // C3
         [Fact]
         public void CardDetectedIsReportedOnceUntilLost()
         {

@@ -31,7 +31,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             get { return Engine.ConfigurationCommandsSection; }
         }
 
-        // ---- K1 scan ----
+        // ---- scan ----
 
         [Fact]
         public void EveryBlockingScanNotifiesEachAdapterOnceWithTheDevicesOfAllInterfaces()
@@ -119,7 +119,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             Assert.Same(failure, Record.Exception(() => Section.ScanDevices(1000, "0.0.0.0", false)));
         }
 
-        // ---- K2/K3 device configuration ----
+        // ---- device configuration ----
 
         [Theory]
         [InlineData(false)]
@@ -268,7 +268,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             Assert.Equal("8400", Find(Section.GetDeviceConfiguration(device, (ushort)port).Configuration, "PORT").Value);
         }
 
-        // ---- K4 time ----
+        // ---- time ----
 
         [Theory]
         [InlineData("SetTimeWithCustomTime", "TargetSyncSignal targets=127.0.0.1 port=8300 utc=True tcp=False time=2030-01-02T03:04:05.0000000 server=old:1")]

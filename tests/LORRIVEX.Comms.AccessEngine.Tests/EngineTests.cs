@@ -77,7 +77,6 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             return device;
         }
 
-        // E1
         [Fact]
         public void InitializeAdapterInitialisesChecksTheVersionRegistersAndStartsOnce()
         {
@@ -112,7 +111,6 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             Assert.Throws<ArgumentNullException>(() => Engine.InitializeAdapter(ref adapter));
         }
 
-        // E2
         [Fact]
         public void InitializeAdaptersClearsTheRegistryAndStartsTheAdaptersFoundInTheFolderBesideTheEngine()
         {
@@ -142,7 +140,6 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             }
         }
 
-        // E3
         [Fact]
         public void ConfigurationPassesThroughAnAdapterThatAllowsIt()
         {
@@ -182,7 +179,6 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             adapter.DidNotReceive().UpdateTerminalConfiguration(Arg.Any<string>());
         }
 
-        // E4
         [Fact]
         public void AddedDeviceIsFoundByIdAndTerminalAndRemovingStopsAndForgetsIt()
         {
@@ -246,7 +242,6 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             Assert.Single(Engine.ManagedDevices, device);
         }
 
-        // E5
         [Fact]
         public void StopAndRestartOwnedDevicesTouchOnlyTheStartedDevicesOfThatOwner()
         {
@@ -345,7 +340,6 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             Assert.Contains(other, Engine.Adapters.Values);
         }
 
-        // E6
         [Fact]
         public void OpenedModeOfALORRIVEXAccessIsSetByTheClientAndReadFromTheDevice()
         {
@@ -390,7 +384,6 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             base.Dispose();
         }
 
-        // M1
         [Fact]
         public void MobileDeviceIsAddedFoundByIdIgnoringCaseAndRemoved()
         {

@@ -10,7 +10,7 @@ using Xunit;
 namespace LORRIVEX.Comms.AccessEngine.Tests
 {
     /// <summary>
-    /// F11: a funline terminal's events, raised as the device would, reach the adapters.
+    /// A funline terminal's events, raised as the device would, reach the adapters.
     /// </summary>
     public class FunlineEventTests : EngineTest
     {

@@ -142,7 +142,6 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             Assert.StartsWith(expected, Assert.Single(TerminalOf(device).ReceivedCommands));
         }
 
-        // F1
         [Fact]
         public void AVendoStartsWithoutDeviceAddressingTestsItsConnectionAndStops()
         {
@@ -163,7 +162,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             }
         }
 
-        // F1: a failed Start is no error and leaves the flag; StartReconnecting marks the device started anyway.
+        // A failed Start is no error and leaves the flag; StartReconnecting marks the device started anyway.
         [Fact]
         public void StartAgainstNoListenerReturnsFalseWhileStartReconnectingMarksTheDeviceStarted()
         {
@@ -182,7 +181,6 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             Assert.False(device.FunlinePropertiesSection.UseDeviceAddress);
         }
 
-        // F2
         [Fact]
         public void AddressDateIdentificationAndBaptismReachTheTerminal()
         {
@@ -207,7 +205,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
                 terminal.ReceivedCommands);
         }
 
-        // F3: plain reset goes to the terminal; with the configuration port, the NTG configurator on 8208.
+        // Plain reset goes to the terminal; with the configuration port, the NTG configurator on 8208.
         [Fact]
         public void ResetGoesToTheTerminalOrThroughTheConfiguratorOnPort8208()
         {
@@ -225,7 +223,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             Assert.Equal(new[] { "Reset" }, TerminalOf(device).ReceivedCommands);
         }
 
-        // F3: a LORRIVEXTime is restarted over telnet on port 23 of its RemoteLocation; the peer checks each line.
+        // A LORRIVEXTime is restarted over telnet on port 23 of its RemoteLocation; the peer checks each line.
         [Fact]
         public void ResetWithTheConfigurationPortRestartsATimeTerminalOverTelnet()
         {
@@ -256,7 +254,6 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             Assert.Empty(TerminalOf(device).ReceivedCommands);
         }
 
-        // F4
         [Fact]
         public void BookingsAndCentralBookingsAreTakenOffTheTerminal()
         {
@@ -278,7 +275,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             Assert.Null(Commands.GetCentralBooking(device));
         }
 
-        // F4: a maxCount below 1 means no limit; three idle polls end it.
+        // A maxCount below 1 means no limit; three idle polls end it.
         [Fact]
         public void GetBookingsWithoutALimitTakesAllAndEndsAfterThreeIdlePolls()
         {
@@ -292,7 +289,6 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             Assert.Equal(new[] { "GetBookings 2147483647", "GetBookings 2147483645", "GetBookings 2147483645" }, terminal.ReceivedCommands);
         }
 
-        // F5
         [Fact]
         public void PropertiesSettingsReachTheTerminalAndReadBack()
         {
@@ -332,7 +328,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             Assert.True(vending.FunlinePropertiesSection.IsLorrivexVending6100TerminalDisabled);
         }
 
-        // F5: without a terminal every property reads its default and writes are dropped; the lookup is
+        // Without a terminal every property reads its default and writes are dropped; the lookup is
         // repeated, so the section works once the device is added.
         [Fact]
         public void PropertiesWithoutATerminalReadDefaultsUntilTheDeviceIsAdded()
@@ -349,7 +345,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             Assert.False(properties.IsLorrivexVending6100TerminalDisabled);
         }
 
-        // F5: settings of one terminal type read their default on another and drop writes.
+        // Settings of one terminal type read their default on another and drop writes.
         [Fact]
         public void TypeBoundPropertiesReadDefaultsOnOtherTerminalTypes()
         {
@@ -366,7 +362,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             Assert.Null(properties.IsLorrivexVending6100TerminalDisabled);
         }
 
-        // F6: info and centre status commands, and direct access control
+        // Info and centre status commands, and direct access control
         [Theory]
         [InlineData(T.LORRIVEXAccess, "BeginSendInfo")]
         [InlineData(T.LORRIVEXAccess, "BeginSendInfoExtended")]
@@ -386,7 +382,6 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             AssertForwarded(type, command, expected ?? command + " 01-02 hi True");
         }
 
-        // F7
         [Fact]
         public void LockerPermissionCommandsReachTheCentralTerminal()
         {
@@ -403,7 +398,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
                 "GetPermissions 1", "ClearAllPermissions 1" }, TerminalOf(device).ReceivedCommands);
         }
 
-        // F8: cash, LCD, buzzer, time and custom dialog commands
+        // Cash, LCD, buzzer, time and custom dialog commands
         [Theory]
         [InlineData(T.LORRIVEXCash, "BeginCashValueQuery", "BeginCashValueQuery")]
         [InlineData(T.LORRIVEXCash, "BeginLimitCollect", "BeginLimitCollect 7")]
@@ -417,7 +412,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             AssertForwarded(type, command, expected);
         }
 
-        // F9: each Vendo command reaches the terminal and returns the terminal's answer
+        // Each Vendo command reaches the terminal and returns the terminal's answer
         [Theory]
         [InlineData("SendSynchronize", "SendSynchronize")]
         [InlineData("SendListGetEntry", "SendListGetEntry 1 2")]
@@ -447,7 +442,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             Assert.Equal(new[] { expected }, terminal.ReceivedCommands);
         }
 
-        // F10: the vend cycle on a Vending 6100 and a Galdaza, and the 6100's administration
+        // The vend cycle on a Vending 6100 and a Galdaza, and the 6100's administration
         [Theory]
         [InlineData(T.LORRIVEXVending6100, "BeginPrepareIteration", "BeginPrepareIteration 1 [1]")]
         [InlineData(T.LORRIVEXVending6100Galdaza, "BeginPrepareIteration", "BeginPrepareIteration 1 [1]")]

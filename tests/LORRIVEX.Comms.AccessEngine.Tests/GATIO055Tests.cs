@@ -35,7 +35,6 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             _listener.Stop();
         }
 
-        // G1
         [Fact]
         public void StartSetRelaysReadTheirStatesAndStop()
         {

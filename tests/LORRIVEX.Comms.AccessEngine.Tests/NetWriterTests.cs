@@ -47,7 +47,6 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             _listener.Stop();
         }
 
-        // N1
         [Fact]
         public void OpenResetInitializeAndCloseReachTheWriterBuiltFromItsSettings()
         {
@@ -100,7 +99,6 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             Assert.Equal("device", Assert.Throws<ArgumentException>(() => Commands.CloseDevice(unknown)).ParamName);
         }
 
-        // N2
         [Fact]
         public void OutputCommandsSwitchTheWritersOutputsAndStatesAreReadBack()
         {
@@ -117,7 +115,6 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
                 "SetRelayOff", "GetOptoStatus" }, writer.ReceivedCommands);
         }
 
-        // N3
         [Fact]
         public void CardCommandsReachTheWriterAndTheTagInTheFieldIsReadBack()
         {
@@ -164,7 +161,6 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             Assert.Null(tag.DataCarrierUID);
         }
 
-        // N4
         [Fact]
         public void TransparentModeSelectsTheTagInTheFieldAndExchangesData()
         {
@@ -187,7 +183,6 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             }, writer.ReceivedCommands);
         }
 
-        // N5
         [Fact]
         public void KeysTimeAndReaderConfigurationReachTheWriter()
         {
@@ -204,7 +199,6 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
                 writer.ReceivedCommands);
         }
 
-        // N6
         [Fact]
         public void WriterEventsReachOnlyTheOwnersCardReaderSection()
         {
