@@ -344,8 +344,8 @@ namespace LORRIVEX.Comms.AccessEngine
 						// The client is built before the type switch, for every descriptor that
 						// has a funline extension. It is handed to a terminal only when one of the
 						// cases below matches.
-						var tcp_Client = new TCP_Client(device.FunlineDeviceExtension.RemoteLocation, device.FunlineDeviceExtension.TcpPort);
-						tcp_Client.OpenTimeout = _connectionTimeoutInterval;
+						var tcpClient = new TCP_Client(device.FunlineDeviceExtension.RemoteLocation, device.FunlineDeviceExtension.TcpPort);
+						tcpClient.OpenTimeout = _connectionTimeoutInterval;
 
 						// Each case subscribes its own type-specific events.
 						// TerminateFunlineTerminal removes the same set, so an event added here
@@ -354,7 +354,7 @@ namespace LORRIVEX.Comms.AccessEngine
 						{
 							case ManagedDeviceType.LORRIVEXAccess:
 								{
-									result = new LORRIVEX.Comms.Devices.FunLine.LORRIVEXAccess(tcp_Client,
+									result = new LORRIVEX.Comms.Devices.FunLine.LORRIVEXAccess(tcpClient,
 										device.FunlineDeviceExtension.Address, device.FunlineDeviceExtension.IsOnline);
 									(result as LORRIVEXAccess).ActionStarted += _funlineExtension.LORRIVEXAccess_ActionStarted;
 									(result as LORRIVEXAccess).ButtonPressed += _funlineExtension.LORRIVEXAccess_ButtonPressed;
@@ -364,7 +364,7 @@ namespace LORRIVEX.Comms.AccessEngine
 								break;
 							case ManagedDeviceType.LORRIVEXCash:
 								{
-									result = new LORRIVEX.Comms.Devices.FunLine.LORRIVEXCash(tcp_Client,
+									result = new LORRIVEX.Comms.Devices.FunLine.LORRIVEXCash(tcpClient,
 										device.FunlineDeviceExtension.Address, device.FunlineDeviceExtension.IsOnline);
 									(result as LORRIVEXCash).CardIdentificationRequested += _funlineExtension.LORRIVEXCash_CardIdentificationRequested;
 									(result as LORRIVEXCash).CashCollected += _funlineExtension.LORRIVEXCash_CashCollected;
@@ -373,7 +373,7 @@ namespace LORRIVEX.Comms.AccessEngine
 								break;
 							case ManagedDeviceType.LORRIVEXCentral:
 								{
-									result = new LORRIVEX.Comms.Devices.FunLine.LORRIVEXCentral(tcp_Client,
+									result = new LORRIVEX.Comms.Devices.FunLine.LORRIVEXCentral(tcpClient,
 										device.FunlineDeviceExtension.Address, device.FunlineDeviceExtension.IsOnline);
 									(result as LORRIVEXCentral).ActionStarted += _funlineExtension.LORRIVEXCentral_ActionStarted;
 									(result as LORRIVEXCentral).ButtonPressed += _funlineExtension.LORRIVEXCentral_ButtonPressed;
@@ -383,14 +383,14 @@ namespace LORRIVEX.Comms.AccessEngine
 								break;
 							case ManagedDeviceType.LORRIVEXInfo:
 								{
-									result = new LORRIVEX.Comms.Devices.FunLine.LORRIVEXInfo(tcp_Client,
+									result = new LORRIVEX.Comms.Devices.FunLine.LORRIVEXInfo(tcpClient,
 										device.FunlineDeviceExtension.Address, device.FunlineDeviceExtension.IsOnline);
 									(result as LORRIVEXInfo).CardIdentificationRequested += _funlineExtension.LORRIVEXInfo_CardIdentificationRequested;
 								}
 								break;
 							case ManagedDeviceType.LORRIVEXReturn:
 								{
-									result = new LORRIVEXReturn(tcp_Client,
+									result = new LORRIVEXReturn(tcpClient,
 										device.FunlineDeviceExtension.Address, device.FunlineDeviceExtension.IsOnline);
 									(result as LORRIVEXReturn).ActionStarted += _funlineExtension.LORRIVEXReturn_ActionStarted;
 									(result as LORRIVEXReturn).AlarmFired += _funlineExtension.LORRIVEXReturn_AlarmFired;
@@ -399,7 +399,7 @@ namespace LORRIVEX.Comms.AccessEngine
 								break;
 							case ManagedDeviceType.LORRIVEXTime:
 								{
-									result = new LORRIVEXTime(tcp_Client,
+									result = new LORRIVEXTime(tcpClient,
 										device.FunlineDeviceExtension.Address, device.FunlineDeviceExtension.IsOnline);
 									(result as LORRIVEXTime).ActionStarted += _funlineExtension.LORRIVEXTime_ActionStarted;
 									(result as LORRIVEXTime).CardIdentificationRequested += _funlineExtension.LORRIVEXTime_CardIdentificationRequested;
@@ -407,7 +407,7 @@ namespace LORRIVEX.Comms.AccessEngine
 								break;
 							case ManagedDeviceType.LORRIVEXVending6100Galdaza:
 								{
-									result = new LORRIVEX.Comms.Devices.FunLine.LORRIVEXVending6100Galdaza(tcp_Client,
+									result = new LORRIVEX.Comms.Devices.FunLine.LORRIVEXVending6100Galdaza(tcpClient,
 										device.FunlineDeviceExtension.Address, device.FunlineDeviceExtension.IsOnline);
 									(result as LORRIVEXVending6100Galdaza).ActionStarted += _funlineExtension.LORRIVEXVending6100Galdaza_ActionStarted;
 									(result as LORRIVEXVending6100Galdaza).CardIdentificationRequested += _funlineExtension.LORRIVEXVending6100Galdaza_CardIdentificationRequested;
@@ -415,7 +415,7 @@ namespace LORRIVEX.Comms.AccessEngine
 								break;
 							case ManagedDeviceType.LORRIVEXVendo:
 								{
-									result = new LORRIVEX.Comms.Devices.FunLine.LORRIVEXVendo(tcp_Client,
+									result = new LORRIVEX.Comms.Devices.FunLine.LORRIVEXVendo(tcpClient,
 										device.FunlineDeviceExtension.Address, device.FunlineDeviceExtension.IsOnline);
 									(result as LORRIVEXVendo).CardIdentificationRequested += _funlineExtension.LORRIVEXVendo_CardIdentificationRequested;
 									(result as LORRIVEXVendo).EventInfoExtendedRequested += _funlineExtension.LORRIVEXVendo_EventInfoExtendedRequested;
@@ -427,7 +427,7 @@ namespace LORRIVEX.Comms.AccessEngine
 								break;
 							case ManagedDeviceType.LORRIVEXVending6100:
 								{
-									result = new LORRIVEXVending6100(tcp_Client,
+									result = new LORRIVEXVending6100(tcpClient,
 										device.FunlineDeviceExtension.Address, device.FunlineDeviceExtension.IsOnline);
 									(result as LORRIVEXVending6100).CardIdentificationRequested += _funlineExtension.LORRIVEXVending6100_CardIdentificationRequested;
 									(result as LORRIVEXVending6100).ProductVending += _funlineExtension.LORRIVEXVending6100_ProductVending;
@@ -1085,8 +1085,8 @@ namespace LORRIVEX.Comms.AccessEngine
 						case ManagedDeviceType.LORRIVEXWriter5310:
 							{
 								var client = new Serial_Client();
-								(client as Serial_Client).PortNumber = device.CardReaderDeviceExtension.ComPort;
-								(client as Serial_Client).BaudRate = 38400;
+								client.PortNumber = device.CardReaderDeviceExtension.ComPort;
+								client.BaudRate = 38400;
 								result = new LORRIVEX.Comms.Devices.CardReader.LORRIVEXWriter5310(client);
 								(result as LORRIVEX.Comms.Devices.CardReader.LORRIVEXWriter5310).MasterKey = device.CardReaderDeviceExtension.MasterKey;
 							}
@@ -1402,7 +1402,7 @@ namespace LORRIVEX.Comms.AccessEngine
 
         #region Public methods
 
-        #region Miscelanious methods
+        #region Miscellaneous methods
 
         /// <summary>
 		/// Stops working.
@@ -1554,10 +1554,10 @@ namespace LORRIVEX.Comms.AccessEngine
 						//cardwriter
 						if (result == false && !_cardReaderDevices.ContainsKey(device))
 						{
-							var cardReadereTerminal = CreateCardReaderTerminal(device);
-							if (cardReadereTerminal != null)
+							var cardReaderTerminal = CreateCardReaderTerminal(device);
+							if (cardReaderTerminal != null)
 							{
-								_cardReaderDevices.Add(device, cardReadereTerminal);
+								_cardReaderDevices.Add(device, cardReaderTerminal);
 								result = true;
 							}
 						}
@@ -1565,10 +1565,10 @@ namespace LORRIVEX.Comms.AccessEngine
 						//netwriter
 						if (result == false && !_netWriterDevices.ContainsKey(device))
 						{
-							var netWritereTerminal = CreateNetWriterTerminal(device);
-							if (netWritereTerminal != null)
+							var netWriterTerminal = CreateNetWriterTerminal(device);
+							if (netWriterTerminal != null)
 							{
-								_netWriterDevices.Add(device, netWritereTerminal);
+								_netWriterDevices.Add(device, netWriterTerminal);
 								result = true;
 							}
 						}
@@ -1801,14 +1801,13 @@ namespace LORRIVEX.Comms.AccessEngine
 					AdapterResult result = adapter.Initialize(guid, this);
 					if (result != null && result.Success == true)
 					{
-						IAccessEngineAdapter innerAdapter = adapter;
-						if (innerAdapter.SupportsInterfaceVersion(CurrentVersion))
+						if (adapter.SupportsInterfaceVersion(CurrentVersion))
 						{
 							ApplicationLogger.LogDebug("Initializing adapter of type: " + adapter.GetType().ToString() + " successful.");
 							// Added before Start, so the adapter is already in Adapters when its
 							// Start runs.
-							Adapters.Add(guid, innerAdapter);
-							innerAdapter.Start();
+							Adapters.Add(guid, adapter);
+							adapter.Start();
 
 							ApplicationLogger.LogJournal("journal", string.Format("Adapter of type {0} initialized", adapter.GetType().Name));
 						}
@@ -1883,10 +1882,9 @@ namespace LORRIVEX.Comms.AccessEngine
 												// constructor. Without one, GetConstructor returns
 												// null and the invoke fails into the catch, which
 												// skips only this type.
-												var accessEngineAdapter = type.GetConstructor(new Type[] { }).Invoke(new object[] { }) as IAccessEngineAdapter;
-												IAccessEngineAdapter adapter = accessEngineAdapter;
+												IAccessEngineAdapter adapter = type.GetConstructor(new Type[] { }).Invoke(new object[] { }) as IAccessEngineAdapter;
 												Guid guid = System.Guid.NewGuid();
-												AdapterResult result = accessEngineAdapter.Initialize(guid, this);
+												AdapterResult result = adapter.Initialize(guid, this);
 												if (result != null && result.Success == true)
 												{
 													// An adapter that initialised but rejects the
@@ -1976,7 +1974,7 @@ namespace LORRIVEX.Comms.AccessEngine
 				try
 				{
 					var path = Path.GetDirectoryName((args.RequestingAssembly ?? Assembly.GetExecutingAssembly()).Location);
-					foreach (var f in Directory.EnumerateFiles(path, "*.dll", SearchOption.AllDirectories))
+					foreach (var dllPath in Directory.EnumerateFiles(path, "*.dll", SearchOption.AllDirectories))
 					{
 						// Lookup the assembly name
 						AssemblyName possibleAssemblyMatch = null;
@@ -1984,7 +1982,7 @@ namespace LORRIVEX.Comms.AccessEngine
 						try
 						{
 							// Files that are not .NET assemblies throw here and are skipped.
-							possibleAssemblyMatch = AssemblyName.GetAssemblyName(f);
+							possibleAssemblyMatch = AssemblyName.GetAssemblyName(dllPath);
 						}
 						catch
 						{
@@ -1992,7 +1990,7 @@ namespace LORRIVEX.Comms.AccessEngine
 
 						if (possibleAssemblyMatch != null && possibleAssemblyMatch.FullName == args.Name)
 						{
-							result = Assembly.LoadFrom(f);
+							result = Assembly.LoadFrom(dllPath);
 							if (result != null)
 							{
 								_assemblyCache[args.Name] = result;
@@ -2095,7 +2093,7 @@ namespace LORRIVEX.Comms.AccessEngine
 				}
 			}
         }
-        #endregion Miscelanious methods
+        #endregion Miscellaneous methods
 
         /// <summary>
 		/// Restarts the owned devices.
@@ -2211,10 +2209,10 @@ namespace LORRIVEX.Comms.AccessEngine
 						// RemoveManagedDevice changes the dictionaries being read.
 						// RemoveManagedDevice takes the same lock again, which a Monitor allows on
 						// the same thread.
-						var list = _accessDevices.Keys.Union(_funlineDevices.Keys).Union(_cardReaderDevices.Keys).Union(_netWriterDevices.Keys)
+						var devicesToRemove = _accessDevices.Keys.Union(_funlineDevices.Keys).Union(_cardReaderDevices.Keys).Union(_netWriterDevices.Keys)
                             .Union(_lorrivexIo055Devices.Keys).ToList().Where(x => string.IsNullOrEmpty(ownerClientName) || x.OwnerClientName.Equals(ownerClientName, StringComparison.OrdinalIgnoreCase)).ToList();
 
-						list.ForEach(x =>
+						devicesToRemove.ForEach(x =>
 						{
 							RemoveManagedDevice(x);
 						});
@@ -2354,15 +2352,15 @@ namespace LORRIVEX.Comms.AccessEngine
 			// and rethrown. Returns false when configuration is not allowed, or when the adapter
 			// returns a null or unsuccessful result.
 			bool result = false;
-			AdapterResult results = null;
+			AdapterResult adapterResult = null;
 			lock (this)
 			{
 				try
 				{
 					if (adapter.AllowsGeneralConfiguration)
 					{
-						results = adapter.UpdateGeneralConfiguration(settings);
-						result = results != null && results.Success;
+						adapterResult = adapter.UpdateGeneralConfiguration(settings);
+						result = adapterResult != null && adapterResult.Success;
 						ApplicationLogger.LogJournal("journal", string.Format("Updating general configuration for adapter of type {0}", adapter.GetType().Name));
 					}
 				}
@@ -2386,15 +2384,15 @@ namespace LORRIVEX.Comms.AccessEngine
 		{
 			// Same rules as UpdateGeneralConfiguration, for the terminal configuration.
 			bool result = false;
-			AdapterResult results = null;
+			AdapterResult adapterResult = null;
 			lock (this)
 			{
 				try
 				{
 					if (adapter.AllowsTerminalConfiguration)
 					{
-						results = adapter.UpdateTerminalConfiguration(settings);
-						result = results != null && results.Success;
+						adapterResult = adapter.UpdateTerminalConfiguration(settings);
+						result = adapterResult != null && adapterResult.Success;
 						ApplicationLogger.LogJournal("journal", string.Format("Updating terminal configuration for adapter of type {0}", adapter.GetType().Name));
 					}
 				}
