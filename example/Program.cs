@@ -49,9 +49,9 @@ namespace LORRIVEX.Comms.AccessEngine.Example
             Console.WriteLine("connection closed: " + device.UniqueId);
         }
 
-        public void CommunicationDebug(IDeviceInformation device, bool incomming, string data)
+        public void CommunicationDebug(IDeviceInformation device, bool incoming, string data)
         {
-            Console.WriteLine(device.UniqueId + (incomming ? " <- " : " -> ") + data);
+            Console.WriteLine(device.UniqueId + (incoming ? " <- " : " -> ") + data);
         }
 
         public void DataReceivedVending6100Notification(object sender, DataReceivedVending6100EventArguments eventArguments) { }

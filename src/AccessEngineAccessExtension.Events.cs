@@ -396,10 +396,10 @@ namespace LORRIVEX.Comms.AccessEngine
         /// Each frame is logged once, with an [I] prefix for incoming and [O] for outgoing, before
         /// being passed to the adapters.
         /// </summary>
-        internal void CommunicationDebug(object sender, bool incomming, string data)
+        internal void CommunicationDebug(object sender, bool incoming, string data)
         {
             IDeviceInformation deviceInformation = AccessEngine.Instance.GetDeviceFromTerminal(sender);
-            ApplicationLogger.LogDebug("devicecommunication", deviceInformation.UniqueId + ": " + (incomming ? "[I] " : "[O] ") + data);
+            ApplicationLogger.LogDebug("devicecommunication", deviceInformation.UniqueId + ": " + (incoming ? "[I] " : "[O] ") + data);
 
             foreach (var adapter in AccessEngine.Instance.Adapters)
             {
@@ -407,7 +407,7 @@ namespace LORRIVEX.Comms.AccessEngine
                 {
                     try
                     {
-                        adapter.Value.CommunicationDebug(deviceInformation, incomming, data);
+                        adapter.Value.CommunicationDebug(deviceInformation, incoming, data);
                     }
                     catch (Exception ex)
                     {

@@ -391,8 +391,6 @@ namespace LORRIVEX.Comms.AccessEngine
         {
             CardIdentificationLORRIVEXVendoResult result = null;
             bool resultProcessed = false;
-            // The declaration is split from the assignment, but the behaviour matches the other
-            // handlers.
             IDeviceInformation deviceInfo;
 
             deviceInfo = AccessEngine.Instance.GetDeviceFromTerminal(sender);
@@ -1350,9 +1348,9 @@ namespace LORRIVEX.Comms.AccessEngine
 
         /// <summary>
         /// Every frame exchanged with a terminal is written to the debug log and passed to the
-        /// matching adapters. incomming marks the direction: [I] means received and [O] means sent.
+        /// matching adapters. incoming marks the direction: [I] means received and [O] means sent.
         /// </summary>
-        internal void CommunicationDebug(object sender, bool incomming, string data)
+        internal void CommunicationDebug(object sender, bool incoming, string data)
         {
             IDeviceInformation deviceInfo = AccessEngine.Instance.GetDeviceFromTerminal(sender);
 
@@ -1360,7 +1358,7 @@ namespace LORRIVEX.Comms.AccessEngine
             // passed on.
             if(deviceInfo != null )
             {
-                ApplicationLogger.LogDebug("devicecommunication", deviceInfo.UniqueId + ": " + (incomming ? "[I] " : "[O] ") + data);
+                ApplicationLogger.LogDebug("devicecommunication", deviceInfo.UniqueId + ": " + (incoming ? "[I] " : "[O] ") + data);
 
                 foreach (KeyValuePair<Guid, IAccessEngineAdapter> kvPair in AccessEngine.Instance.Adapters)
                 {
@@ -1368,7 +1366,7 @@ namespace LORRIVEX.Comms.AccessEngine
                     {
                         try
                         {
-                            kvPair.Value.CommunicationDebug(deviceInfo, incomming, data);
+                            kvPair.Value.CommunicationDebug(deviceInfo, incoming, data);
                         }
                         catch (Exception ex)
                         {

@@ -44,7 +44,7 @@ namespace LORRIVEX.Comms.Devices.Access
         Failed
     }
 
-    public delegate void CommunicationDebugHandler(object sender, bool incomming, string data);
+    public delegate void CommunicationDebugHandler(object sender, bool incoming, string data);
 
     public delegate void ConnectionClosedHandler(object sender);
 

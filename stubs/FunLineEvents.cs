@@ -8,7 +8,7 @@ using LORRIVEX.Comms.Devices.FunLine.Results;
 namespace LORRIVEX.Comms.Devices.FunLine
 {
     public delegate void ActionCancelledHandler(object sender);
-    public delegate void CommunicationDebugHandler(object sender, bool incomming, string data);
+    public delegate void CommunicationDebugHandler(object sender, bool incoming, string data);
     public delegate void ConnectionClosedHandler(object sender);
     public delegate void ConnectionLostHandler(object sender);
     public delegate void ConnectionRecoveredHandler(object sender);

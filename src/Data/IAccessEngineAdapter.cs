@@ -41,7 +41,7 @@ namespace LORRIVEX.Comms.AccessEngine.Data
 
         void ConnectionClosed(IDeviceInformation device);
 
-        void CommunicationDebug(IDeviceInformation device, bool incomming, string data);
+        void CommunicationDebug(IDeviceInformation device, bool incoming, string data);
 
         void DataReceivedVending6100Notification(object sender, DataReceivedVending6100EventArguments eventArguments);
 

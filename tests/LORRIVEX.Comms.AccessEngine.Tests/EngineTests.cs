@@ -37,7 +37,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
         public AdapterResult UpdateGeneralConfiguration(string settings) { return null; }
         public AdapterResult UpdateTerminalConfiguration(string settings) { return null; }
         public void ConnectionClosed(IDeviceInformation device) { }
-        public void CommunicationDebug(IDeviceInformation device, bool incomming, string data) { }
+        public void CommunicationDebug(IDeviceInformation device, bool incoming, string data) { }
         public void DataReceivedVending6100Notification(object sender, LORRIVEX.Comms.Devices.FunLine.EventArguments.DataReceivedVending6100EventArguments eventArguments) { }
         public IFunlineEventSection FunlineEventSection { get { return null; } }
         public IAccessEventSection AccessEventSection { get { return null; } }
