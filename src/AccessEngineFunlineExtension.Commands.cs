@@ -111,12 +111,12 @@ namespace LORRIVEX.Comms.AccessEngine
                         if (terminal is LORRIVEXAccess)
                         {
                             (terminal as LORRIVEXAccess).BeginSendCenterStatusExtended(cardNumber, customerMessage, accessGranted,
-                                accessGroups, expireDate, grantStatus, (Centre.CentreStatus)(int)centralState);
+                                accessGroups, expireDate, grantStatus, (Centre.CentreStatus)centralState);
                         }
                         else if (terminal is LORRIVEXCentral)
                         {
                             (terminal as LORRIVEXCentral).BeginSendCenterStatusExtended(cardNumber, customerMessage, accessGranted,
-                                accessGroups, expireDate, grantStatus, (Centre.CentreStatus)(int)centralState);
+                                accessGroups, expireDate, grantStatus, (Centre.CentreStatus)centralState);
                         }
                         else
                         {
@@ -153,7 +153,7 @@ namespace LORRIVEX.Comms.AccessEngine
                         if (terminal is LORRIVEXAccess)
                         {
                             (terminal as LORRIVEXAccess).BeginSendCenterStatusExtendedWithAccountNumber(cardNumber, customerMessage, accessGranted,
-                                accessGroups, expireDate, grantStatus, (Centre.CentreStatus)(int)centralState, accountNumber);
+                                accessGroups, expireDate, grantStatus, (Centre.CentreStatus)centralState, accountNumber);
                         }
                         else
                         {
@@ -187,11 +187,11 @@ namespace LORRIVEX.Comms.AccessEngine
                         // BeginSendCenterStatusExtended.
                         if (terminal is LORRIVEXAccess)
                         {
-                            (terminal as LORRIVEXAccess).BeginSendCenterStatus(cardNumber, customerMessage, accessGranted, (Centre.CentreStatus)(int)centralState);
+                            (terminal as LORRIVEXAccess).BeginSendCenterStatus(cardNumber, customerMessage, accessGranted, (Centre.CentreStatus)centralState);
                         }
                         else if (terminal is LORRIVEXCentral)
                         {
-                            (terminal as LORRIVEXCentral).BeginSendCenterStatus(cardNumber, customerMessage, accessGranted, (Centre.CentreStatus)(int)centralState);
+                            (terminal as LORRIVEXCentral).BeginSendCenterStatus(cardNumber, customerMessage, accessGranted, (Centre.CentreStatus)centralState);
                         }
                         else
                         {

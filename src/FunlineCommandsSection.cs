@@ -267,24 +267,24 @@ namespace LORRIVEX.Comms.AccessEngine
                             {
                                 // This is a one-off configurator description that targets the
                                 // terminal's address. Only the port differs from normal operation.
-                                Device f = new Device()
+                                Device configuratorDevice = new Device()
                                 {
                                     TypeName = "NTG",
                                     Assembly = "LORRIVEX.Comms.DeviceConfiguration.dll",
                                     Class = "NTGConfigurator",
                                     CommunicationMode = Device.CommunicationModes.TCPClient
                                 };
-                                CommunicationOptionsTCP option1 = new CommunicationOptionsTCP()
+                                CommunicationOptionsTCP tcpOptions = new CommunicationOptionsTCP()
                                 {
                                     RemoteLocation = terminal.RemoteLocation,
                                     PortNumber = 8208 // for reconfiguration a port is specified
                                 };
-                                f.CommunicationOptions.Add(option1);
-                                NTGConfigurator dc = new NTGConfigurator(f);
+                                configuratorDevice.CommunicationOptions.Add(tcpOptions);
+                                NTGConfigurator configurator = new NTGConfigurator(configuratorDevice);
                                 // The configurator is given a base schema mapper before the reset
                                 // call.
-                                dc.SchemaMapper = new SchemaMapperBase();
-                                retVal = dc.ResetDevice();
+                                configurator.SchemaMapper = new SchemaMapperBase();
+                                retVal = configurator.ResetDevice();
                             }
                         }
                         else
