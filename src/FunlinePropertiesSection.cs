@@ -105,14 +105,14 @@ namespace LORRIVEX.Comms.AccessEngine
         {
             get
             {
-                bool value = false;
+                bool onlineMode = false;
 
                 if (ManagedTerminal != null)
                 {
-                    value = ManagedTerminal.OnlineMode;
+                    onlineMode = ManagedTerminal.OnlineMode;
                 }
 
-                return value;
+                return onlineMode;
             }
 
             set
@@ -211,14 +211,14 @@ namespace LORRIVEX.Comms.AccessEngine
         {
             get
             {
-                bool found = false;
+                bool bookingsAvailable = false;
 
                 if (ManagedTerminal != null)
                 {
-                    found = ManagedTerminal.BookingsAvailable;
+                    bookingsAvailable = ManagedTerminal.BookingsAvailable;
                 }
 
-                return found;
+                return bookingsAvailable;
             }
         }
 
@@ -402,14 +402,14 @@ namespace LORRIVEX.Comms.AccessEngine
         {
             get
             {
-                bool isTrue = false;
+                bool useMifareEmulation = false;
                 // Same rule as UseDeviceAddress: other terminal types read false and drop writes.
                 if (ManagedTerminal != null && ManagedTerminal is LORRIVEXVendo)
                 {
-                    isTrue = (ManagedTerminal as LORRIVEXVendo).UseMifareEmulation;
+                    useMifareEmulation = (ManagedTerminal as LORRIVEXVendo).UseMifareEmulation;
                 }
 
-                return isTrue;
+                return useMifareEmulation;
             }
 
             set

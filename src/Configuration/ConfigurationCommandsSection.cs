@@ -105,9 +105,9 @@ namespace LORRIVEX.Comms.AccessEngine.Configuration
                     {
                         // Any parse failure, including a null entry, is rethrown as one generic
                         // exception; targets parsed before the bad entry stay in the list.
-                        foreach (string bl in targetIPAddresses)
+                        foreach (string ipAddress in targetIPAddresses)
                         {
-                            TimeSynchronizer.Instance.Targets.Add(System.Net.IPAddress.Parse(bl));
+                            TimeSynchronizer.Instance.Targets.Add(System.Net.IPAddress.Parse(ipAddress));
                         }
                     }
                     catch
@@ -157,15 +157,15 @@ namespace LORRIVEX.Comms.AccessEngine.Configuration
                 TimeSynchronizer.Instance.CustomTime = customTime.HasValue ? customTime.Value : DateTime.MinValue;
                 // One sync signal is generated per IPv4 address of every interface that is up and
                 // not loopback, so a host with two such addresses sends twice.
-                foreach (System.Net.NetworkInformation.NetworkInterface bn in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces())
+                foreach (System.Net.NetworkInformation.NetworkInterface net in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces())
                 {
-                    if (bn.OperationalStatus == System.Net.NetworkInformation.OperationalStatus.Up && bn.NetworkInterfaceType != System.Net.NetworkInformation.NetworkInterfaceType.Loopback)
+                    if (net.OperationalStatus == System.Net.NetworkInformation.OperationalStatus.Up && net.NetworkInterfaceType != System.Net.NetworkInformation.NetworkInterfaceType.Loopback)
                     {
-                        foreach (System.Net.NetworkInformation.UnicastIPAddressInformation bp in bn.GetIPProperties().UnicastAddresses)
+                        foreach (System.Net.NetworkInformation.UnicastIPAddressInformation ip in net.GetIPProperties().UnicastAddresses)
                         {
-                            if (bp.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
+                            if (ip.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
                             {
-                                TimeSynchronizer.Instance.GenerateSyncSignal(bp.Address);
+                                TimeSynchronizer.Instance.GenerateSyncSignal(ip.Address);
                             }
                         }
                     }

@@ -210,10 +210,10 @@ namespace LORRIVEX.Comms.AccessEngine.Managers.Configuration
         /// </summary>
         private string GetAttributeValue(XmlNode node, string name)
         {
-            XmlAttribute xmlAtr = node.Attributes[name];
-            if (xmlAtr == null)
+            XmlAttribute attribute = node.Attributes[name];
+            if (attribute == null)
                 return null;
-            return xmlAtr.Value;
+            return attribute.Value;
         }
 
         private void SetConfigurationItemParent(ConfigurationItem configurationItem, ConfigurationItem parent)
@@ -558,19 +558,19 @@ namespace LORRIVEX.Comms.AccessEngine.Managers.Configuration
             // types need converting here.
             if (uintValue.HasValue)
             {
-                decimalValue = uintValue.HasValue ? (decimal?)uintValue.Value : null;
+                decimalValue = uintValue;
             }
             else if (wordValue.HasValue)
             {
-                decimalValue = wordValue.HasValue ? (decimal?)wordValue.Value : null;
+                decimalValue = wordValue;
             }
             else if (intValue.HasValue)
             {
-                decimalValue = intValue.HasValue ? (decimal?)intValue.Value : null;
+                decimalValue = intValue;
             }
             else if (byteValue.HasValue)
             {
-                decimalValue = byteValue.HasValue ? (decimal?)byteValue.Value : null;
+                decimalValue = byteValue;
             }
 
             // Bounds are inclusive. With a range of 1..100, both 1 and 100 pass, and 0 and 101
@@ -621,7 +621,7 @@ namespace LORRIVEX.Comms.AccessEngine.Managers.Configuration
         /// <summary>
         /// Returns false for a null model.
         /// </summary>
-        private bool SupportTrasactionNumber(string deviceModel)
+        private bool SupportsTransactionNumber(string deviceModel)
         {
             bool result = false;
             if (deviceModel != null)
@@ -707,7 +707,7 @@ namespace LORRIVEX.Comms.AccessEngine.Managers.Configuration
 
                 // Must be set after the device information is read, because it depends on the
                 // model reported by the device, and before the configuration is requested.
-                configurator.SendTransactionNummber = SupportTrasactionNumber(deviceInfo.DeviceModel);
+                configurator.SendTransactionNummber = SupportsTransactionNumber(deviceInfo.DeviceModel);
                 
                 ApplicationLogger.LogInformation("Reading Device Configuration");
                 configurationXml = configurator.GetConfiguration();
@@ -939,23 +939,23 @@ namespace LORRIVEX.Comms.AccessEngine.Managers.Configuration
             //Get the name
             foreach (var branch in groupBranchWithName)
             {
-                bool branchEqaul = false;
+                bool branchEqual = false;
                 // Paths match only when their lengths are equal and every element matches in
                 // order. For example, [0,3] matches [0,3] but not [0,3,1] or [3,0].
                 if (branch.Key.Count == branchGids.Count)
                 {
-                    branchEqaul = true;
+                    branchEqual = true;
                     for (int i = 0; i < branch.Key.Count; i++)
                     {
                         if (branch.Key[i] != branchGids[i])
                         {
-                            branchEqaul = false;
+                            branchEqual = false;
                             break;
                         }
                     }
                 }
 
-                if (branchEqaul)
+                if (branchEqual)
                 {
                     group.Name = branch.Value;
                     break;
@@ -1012,7 +1012,7 @@ namespace LORRIVEX.Comms.AccessEngine.Managers.Configuration
             foreach (var parameter in group.ConfigurationParameters)
             {
 
-                DataTypes dataType = GetDataTypeFromG7ParamDetaType((G7ParameterType)parameter.Type);
+                DataTypes dataType = GetDataTypeFromG7ParameterType((G7ParameterType)parameter.Type);
                 // For string-like types, the protocol's Min and Max are lengths. They go to
                 // MinLength and MaxLength, and the casts to int truncate.
                 bool isValueString = dataType == DataTypes.UPDOWN || dataType == DataTypes.URL || dataType == DataTypes.EMAIL;
@@ -1058,7 +1058,7 @@ namespace LORRIVEX.Comms.AccessEngine.Managers.Configuration
         /// <summary>
         /// Unlisted parameter types fall back to TEXT.
         /// </summary>
-        private DataTypes GetDataTypeFromG7ParamDetaType(G7ParameterType parameterType)
+        private DataTypes GetDataTypeFromG7ParameterType(G7ParameterType parameterType)
         {
             DataTypes dataType = DataTypes.TEXT;
             switch (parameterType)

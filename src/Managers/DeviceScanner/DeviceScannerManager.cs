@@ -55,11 +55,11 @@ namespace LORRIVEX.Comms.AccessEngine.Managers.DeviceScanner
         /// <param name="useAllNetworkInterfaces">Specify whether or not to use all network interfaces or only the first interface</param>
         public void ScanDevices(int networkScanTimeout, string subnetMask, bool useAllNetworkInterfaces)
         {
-            int tmpValue;
-            string[] tmpArr = subnetMask.Split('.');
+            int maskPart;
+            string[] maskParts = subnetMask.Split('.');
             bool maskOk = false;
             subnetMask = subnetMask.Trim();
-            if (tmpArr.Length == 4 && tmpArr.All(x => int.TryParse(x, out tmpValue)))
+            if (maskParts.Length == 4 && maskParts.All(x => int.TryParse(x, out maskPart)))
             { maskOk = true; }
 
             if (!maskOk) throw new Exception("Invalid subnet specified. Subnet must be in the form x.x.x.x or specify 0.0.0.0 for all subnets.");
@@ -72,7 +72,7 @@ namespace LORRIVEX.Comms.AccessEngine.Managers.DeviceScanner
             {
                 _scannerInProgress = true;
                 LORRIVEXNetworkScanner networkScanner = new LORRIVEXNetworkScanner();
-                GeneralSettings tmpSettings = new GeneralSettings()
+                GeneralSettings scanSettings = new GeneralSettings()
                 {
                     NetworkScanTimeout = networkScanTimeout,
                     SubnetMask = subnetMask,
@@ -84,7 +84,7 @@ namespace LORRIVEX.Comms.AccessEngine.Managers.DeviceScanner
                 _scannerException = null;
                 networkScanner.ScanFailed += new LORRIVEXNetworkScanner.ScanException(networkScanner_ScanFailed);
                 networkScanner.ScanCompleted += new LORRIVEXNetworkScanner.ScanDone(networkScanner_ScanCompleted);
-                networkScanner.ScanAll(tmpSettings);
+                networkScanner.ScanAll(scanSettings);
             }
             finally
             {
@@ -103,12 +103,12 @@ namespace LORRIVEX.Comms.AccessEngine.Managers.DeviceScanner
         /// <param name="useAllNetworkInterfaces"></param>
         public void ScanDevicesAsync(int networkScanTimeout, string subnetMask, bool useAllNetworkInterfaces)
         {
-            int tmpValue;
-            string[] tmpArr = subnetMask.Split('.');
+            int maskPart;
+            string[] maskParts = subnetMask.Split('.');
             bool maskOk = false;
             if (_scannerInProgress) throw new Exception("Scanner is already running");
             subnetMask = subnetMask.Trim();
-            if (tmpArr.Length == 4 && tmpArr.All(x => int.TryParse(x, out tmpValue)))
+            if (maskParts.Length == 4 && maskParts.All(x => int.TryParse(x, out maskPart)))
             { maskOk = true; }
 
             if (!maskOk) throw new Exception("Invalid subnet specified. Subnet must be in the form x.x.x.x or specify 0.0.0.0 for all subnets.");
@@ -121,7 +121,7 @@ namespace LORRIVEX.Comms.AccessEngine.Managers.DeviceScanner
             // clears the in-progress flag even if no completion event arrives.
             _scannerAsyncTimeoutTimer = new Timer(ScannerTimeoutTimer_Tick, null, networkScanTimeout, Timeout.Infinite);
             LORRIVEXNetworkScanner networkScanner = new LORRIVEXNetworkScanner();
-            GeneralSettings tmpSettings = new GeneralSettings() {
+            GeneralSettings scanSettings = new GeneralSettings() {
                 NetworkScanTimeout = networkScanTimeout,
                 SubnetMask = subnetMask,
                 UseAdvancedInterfaceSettings = true,
@@ -134,7 +134,7 @@ namespace LORRIVEX.Comms.AccessEngine.Managers.DeviceScanner
             // The async completion only clears the flag; devices reach adapters one at a time
             // through DeviceFound, and the device cache is not filled.
             networkScanner.ScanCompleted += new LORRIVEXNetworkScanner.ScanDone(networkScanner_ScanCompletedAsync);
-            networkScanner.ScanAllAsync(tmpSettings);
+            networkScanner.ScanAllAsync(scanSettings);
         }
 
         private void ScannerTimeoutTimer_Tick(object state)
@@ -161,13 +161,13 @@ namespace LORRIVEX.Comms.AccessEngine.Managers.DeviceScanner
 
             if (interfaceIndex == interfacesCount)
             {
-                foreach (var obj in _accessEngine.Adapters)
+                foreach (var pair in _accessEngine.Adapters)
                 {
-                    if (obj.Value.ConfigurationEventsSection != null)
+                    if (pair.Value.ConfigurationEventsSection != null)
                     {
                         // Adapters receive the cache list itself, which the first interface of the
                         // next synchronous scan empties.
-                        obj.Value.ConfigurationEventsSection.DevicesFoundNotification(_scannedDevicesCache);
+                        pair.Value.ConfigurationEventsSection.DevicesFoundNotification(_scannedDevicesCache);
                     }
                 }
             }
@@ -194,11 +194,11 @@ namespace LORRIVEX.Comms.AccessEngine.Managers.DeviceScanner
 
         private void networkScanner_DeviceFound(int deviceFoundCount, DeviceConfiguration device)
         {
-            foreach (var obj in _accessEngine.Adapters)
+            foreach (var pair in _accessEngine.Adapters)
             {
-                if (obj.Value.ConfigurationEventsSection != null)
+                if (pair.Value.ConfigurationEventsSection != null)
                 {
-                    obj.Value.ConfigurationEventsSection.SingleDeviceFoundNotification(device);
+                    pair.Value.ConfigurationEventsSection.SingleDeviceFoundNotification(device);
                 }
             }
         }
