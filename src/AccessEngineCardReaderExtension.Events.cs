@@ -16,7 +16,7 @@ namespace LORRIVEX.Comms.AccessEngine
 {
     public partial class AccessEngineCardReaderExtension
     {
-        private HashSet<string> _cardsAlreadyDetected = new HashSet<string>();
+        private HashSet<string> _devicesWithCardDetected = new HashSet<string>();
 
         internal void CardLost(object sender)
         {
@@ -40,16 +40,16 @@ namespace LORRIVEX.Comms.AccessEngine
                     }
                 }
             }
-            if (_cardsAlreadyDetected.Contains(deviceInformation.UniqueId))
+            if (_devicesWithCardDetected.Contains(deviceInformation.UniqueId))
             {
-                _cardsAlreadyDetected.Remove(deviceInformation.UniqueId);
+                _devicesWithCardDetected.Remove(deviceInformation.UniqueId);
             }
         }
 
         internal void CardDetected(object sender, LORRIVEX.Comms.Devices.CardReadersHelper.CardDetectedEventArgs eventArgs)
         {
             IDeviceInformation deviceInformation = AccessEngine.Instance.GetDeviceFromTerminal(sender);
-            if (!_cardsAlreadyDetected.Contains(deviceInformation.UniqueId))
+            if (!_devicesWithCardDetected.Contains(deviceInformation.UniqueId))
             {
                 foreach (KeyValuePair<Guid, IAccessEngineAdapter> kvp in AccessEngine.Instance.Adapters)
                 {
@@ -69,7 +69,7 @@ namespace LORRIVEX.Comms.AccessEngine
                         }
                     }
                 }
-                _cardsAlreadyDetected.Add(deviceInformation.UniqueId);
+                _devicesWithCardDetected.Add(deviceInformation.UniqueId);
             }
         }
     }

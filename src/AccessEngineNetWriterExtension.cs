@@ -27,13 +27,13 @@ namespace LORRIVEX.Comms.AccessEngine
 
             if (device != null)
             {
-                var notficationedAdapters = (from adapter in AccessEngine.Instance.Adapters
+                var adaptersToNotify = (from adapter in AccessEngine.Instance.Adapters
                                              where device.SendNotificationsToAllAdapters ||
                                                    device.CreatedByAdapter == adapter.Key ||
                                                    device.CreatedByAdapter == Guid.Empty
                                              select adapter);
 
-                foreach (var pair in notficationedAdapters.ToList())
+                foreach (var pair in adaptersToNotify.ToList())
                 {
                     try
                     {
@@ -60,13 +60,13 @@ namespace LORRIVEX.Comms.AccessEngine
             var device = AccessEngine.Instance.GetDeviceFromTerminal(sender);
             if (device != null)
             {
-                var notficationedAdapters = (from adapter in AccessEngine.Instance.Adapters
+                var adaptersToNotify = (from adapter in AccessEngine.Instance.Adapters
                                              where device.SendNotificationsToAllAdapters ||
                                                    device.CreatedByAdapter == adapter.Key ||
                                                    device.CreatedByAdapter == Guid.Empty
                                              select adapter);
 
-                foreach (var pair in notficationedAdapters.ToList())
+                foreach (var pair in adaptersToNotify.ToList())
                 {
                     try
                     {
@@ -91,13 +91,13 @@ namespace LORRIVEX.Comms.AccessEngine
 			var device = AccessEngine.Instance.GetDeviceFromTerminal(sender);
 			if (device != null)
 			{
-				var notficationedAdapters = (from adapter in AccessEngine.Instance.Adapters
+				var adaptersToNotify = (from adapter in AccessEngine.Instance.Adapters
 											 where device.SendNotificationsToAllAdapters ||
 												   device.CreatedByAdapter == adapter.Key ||
 												   device.CreatedByAdapter == Guid.Empty
 											 select adapter);
 
-				foreach (var pair in notficationedAdapters.ToList())
+				foreach (var pair in adaptersToNotify.ToList())
 				{
 					try
 					{
@@ -165,13 +165,13 @@ namespace LORRIVEX.Comms.AccessEngine
 			var device = AccessEngine.Instance.GetDeviceFromTerminal(sender);
 			if (device != null)
 			{
-				var notficationedAdapters = (from adapter in AccessEngine.Instance.Adapters
+				var adaptersToNotify = (from adapter in AccessEngine.Instance.Adapters
 											 where device.SendNotificationsToAllAdapters ||
 												   device.CreatedByAdapter == adapter.Key ||
 												   device.CreatedByAdapter == Guid.Empty
 											 select adapter);
 
-				foreach (var pair in notficationedAdapters.ToList())
+				foreach (var pair in adaptersToNotify.ToList())
 				{
 					try
 					{
