@@ -101,12 +101,12 @@ namespace LORRIVEX.Comms.Devices.CardReader
             Record("SendUpgrade", stxTerminalBytes);
         }
 
-        protected static string OnComPort(int comPort, int baud)
+        protected static string DescribeComPort(int comPort, int baud)
         {
             return string.Format("COM{0} {1}", comPort, baud);
         }
 
-        protected static string OnSerialNumber(string serialNumber)
+        protected static string DescribeSerialNumber(string serialNumber)
         {
             return "SN " + serialNumber;
         }
@@ -120,29 +120,29 @@ namespace LORRIVEX.Comms.Devices.CardReader
 
     public class LORRIVEXWriter5200 : LORRIVEXWriter
     {
-        public LORRIVEXWriter5200(byte comPort, int baud) : base(OnComPort(comPort, baud))
+        public LORRIVEXWriter5200(byte comPort, int baud) : base(DescribeComPort(comPort, baud))
         {
         }
     }
 
     public class LORRIVEXWriter5250 : LORRIVEXWriter
     {
-        public LORRIVEXWriter5250(byte comPort, int baud) : base(OnComPort(comPort, baud))
+        public LORRIVEXWriter5250(byte comPort, int baud) : base(DescribeComPort(comPort, baud))
         {
         }
 
-        public LORRIVEXWriter5250(string serialNumber) : base(OnSerialNumber(serialNumber))
+        public LORRIVEXWriter5250(string serialNumber) : base(DescribeSerialNumber(serialNumber))
         {
         }
     }
 
     public class LORRIVEXWriter5300 : LORRIVEXWriter
     {
-        public LORRIVEXWriter5300(byte comPort, int baud) : base(OnComPort(comPort, baud))
+        public LORRIVEXWriter5300(byte comPort, int baud) : base(DescribeComPort(comPort, baud))
         {
         }
 
-        public LORRIVEXWriter5300(string serialNumber) : base(OnSerialNumber(serialNumber))
+        public LORRIVEXWriter5300(string serialNumber) : base(DescribeSerialNumber(serialNumber))
         {
         }
     }
@@ -155,7 +155,7 @@ namespace LORRIVEX.Comms.Devices.CardReader
         private readonly ICommunication _communication;
 
         public LORRIVEXWriter5310(ICommunication communication)
-            : base(communication is Serial_Client ? OnComPort((communication as Serial_Client).PortNumber, (communication as Serial_Client).BaudRate) : communication.GetType().Name)
+            : base(communication is Serial_Client ? DescribeComPort((communication as Serial_Client).PortNumber, (communication as Serial_Client).BaudRate) : communication.GetType().Name)
         {
             _communication = communication;
         }
@@ -175,22 +175,22 @@ namespace LORRIVEX.Comms.Devices.CardReader
 
     public class LORRIVEXWriter5350 : LORRIVEXWriter
     {
-        public LORRIVEXWriter5350(byte comPort, int baud) : base(OnComPort(comPort, baud))
+        public LORRIVEXWriter5350(byte comPort, int baud) : base(DescribeComPort(comPort, baud))
         {
         }
 
-        public LORRIVEXWriter5350(string serialNumber) : base(OnSerialNumber(serialNumber))
+        public LORRIVEXWriter5350(string serialNumber) : base(DescribeSerialNumber(serialNumber))
         {
         }
     }
 
     public class LORRIVEXWriter6000F : LORRIVEXWriter
     {
-        public LORRIVEXWriter6000F(byte comPort, int baud) : base(OnComPort(comPort, baud))
+        public LORRIVEXWriter6000F(byte comPort, int baud) : base(DescribeComPort(comPort, baud))
         {
         }
 
-        public LORRIVEXWriter6000F(string serialNumber) : base(OnSerialNumber(serialNumber))
+        public LORRIVEXWriter6000F(string serialNumber) : base(DescribeSerialNumber(serialNumber))
         {
         }
 
@@ -199,11 +199,11 @@ namespace LORRIVEX.Comms.Devices.CardReader
 
     public class LORRIVEXWriter6000ISO : LORRIVEXWriter
     {
-        public LORRIVEXWriter6000ISO(byte comPort, int baud) : base(OnComPort(comPort, baud))
+        public LORRIVEXWriter6000ISO(byte comPort, int baud) : base(DescribeComPort(comPort, baud))
         {
         }
 
-        public LORRIVEXWriter6000ISO(string serialNumber) : base(OnSerialNumber(serialNumber))
+        public LORRIVEXWriter6000ISO(string serialNumber) : base(DescribeSerialNumber(serialNumber))
         {
         }
 

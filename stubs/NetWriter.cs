@@ -466,7 +466,7 @@ namespace LORRIVEX.Comms.Devices.NetWriter
 
             int count = Math.Max(0, Math.Min(length, file.Length - position));
             byte[] result = new byte[count];
-            Array.Copy(file, Math.Min((int)position, file.Length), result, 0, count);
+            Array.Copy(file, Math.Min(position, file.Length), result, 0, count);
             return result;
         }
 

@@ -126,7 +126,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
         [InlineData(true)]
         public void DeviceXmlIsReadAsAConfigurationTree(bool accessDevice)
         {
-            int port = Endpoint();
+            int port = ConfigurationPort();
             var device = accessDevice
                 ? Engine.CreateAccessDevice(ManagedDeviceType.GATSTX70, "owner", "127.0.0.1")
                 : Engine.CreateFunlineDevice(ManagedDeviceType.LORRIVEXAccess, "owner", "127.0.0.1");
@@ -162,7 +162,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
         [InlineData("FL 5000", "")]
         public void TransactionNumberIsSentOnlyToModelsThatTakeIt(string model, string expected)
         {
-            int port = Endpoint();
+            int port = ConfigurationPort();
             NTGConfigurator.ConfigurationXml["127.0.0.1:" + port] =
                 "<CONFIGURATION><INFO><MODEL TYPE=\"FIELD\" DATATYPE=\"TEXT\">" + model + "</MODEL></INFO></CONFIGURATION>";
 
@@ -178,7 +178,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
         {
             var device = kind == "cardreader"
                 ? Engine.CreateCardReaderDevice(ManagedDeviceType.LORRIVEXWriter5200, "owner", 3)
-                : Engine.CreateGATIO055Device(ManagedDeviceType.ExternalIO_055, "owner", "127.0.0.1", (uint)Endpoint());
+                : Engine.CreateGATIO055Device(ManagedDeviceType.ExternalIO_055, "owner", "127.0.0.1", (uint)ConfigurationPort());
 
             var ex = Assert.Throws<Exception>(() => Section.GetDeviceConfiguration(device, 1));
 
@@ -188,7 +188,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
         [Fact]
         public void ChangedValueIsSavedAndReadBack()
         {
-            int port = Endpoint();
+            int port = ConfigurationPort();
             // A group with no items on the device is read without SubItems; the save goes on.
             NTGConfigurator.ConfigurationXml["127.0.0.1:" + port] = "<CONFIGURATION><INFO /><DISPLAY>"
                 + "<BRIGHTNESS TYPE=\"FIELD\" DATATYPE=\"BYTE\" MINVALUE=\"10\" MAXVALUE=\"100\">80</BRIGHTNESS></DISPLAY></CONFIGURATION>";
@@ -212,7 +212,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
         [InlineData("WELCOME_TEXT", "Welcome to the door", ValidationErrorType.InvalidValueRange)]
         public void RejectedValueComesBackAsValidationErrorAndNothingIsSaved(string name, string value, ValidationErrorType expected)
         {
-            int port = Endpoint();
+            int port = ConfigurationPort();
             var device = Engine.CreateFunlineDevice(ManagedDeviceType.LORRIVEXAccess, "owner", "127.0.0.1");
             var root = Section.GetDeviceConfiguration(device, (ushort)port).Configuration;
             var item = Find(root, name);
@@ -242,7 +242,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
         [Fact]
         public void NetWriterParametersAreReadAsATreeAndWritten()
         {
-            int port = Endpoint();
+            int port = ConfigurationPort();
             var writer = new G7ParameterSet();
             writer.GroupNames.Add(new List<int> { 0 }, "WRITER");
             writer.GroupNames.Add(new List<int> { 0, 1 }, "NETWORK");
@@ -371,7 +371,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
         /// <summary>
         /// A listener on 127.0.0.1 playing the device's configuration port; returns the port.
         /// </summary>
-        private int Endpoint()
+        private int ConfigurationPort()
         {
             var listener = Listen();
             _listeners.Add(listener);

@@ -35,55 +35,55 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
         }
 
         // The device type is named like the terminal class that plays it.
-        private static ManagedDeviceType TypeOf<TT>()
+        private static ManagedDeviceType TypeOf<TTerminal>()
         {
-            return Enum.Parse<ManagedDeviceType>(typeof(TT).Name);
+            return Enum.Parse<ManagedDeviceType>(typeof(TTerminal).Name);
         }
 
-        private static object[] Req<TT, TA, TR>(TA args, TR answer, Func<IFunlineEventSection, IDeviceInformation, TA, TR> ask, Func<TT, Func<object, TA, TR>> raise) where TT : Terminal
+        private static object[] RequestRow<TTerminal, TArgs, TResult>(TArgs args, TResult answer, Func<IFunlineEventSection, IDeviceInformation, TArgs, TResult> ask, Func<TTerminal, Func<object, TArgs, TResult>> raise) where TTerminal : Terminal
         {
             Func<IFunlineEventSection, IDeviceInformation, Terminal, bool> play = (s, d, t) =>
             {
                 ask(s, d, args).Returns(answer);
-                return ReferenceEquals(answer, raise((TT)t)(t, args));
+                return ReferenceEquals(answer, raise((TTerminal)t)(t, args));
             };
-            return new object[] { TypeOf<TT>(), typeof(TR).Name, play };
+            return new object[] { TypeOf<TTerminal>(), typeof(TResult).Name, play };
         }
 
-        private static object[] Row<TT>(Action<TT> raise, Action<IAccessEngineAdapter, IDeviceInformation> heard) where TT : Terminal
+        private static object[] Row<TTerminal>(Action<TTerminal> raise, Action<IAccessEngineAdapter, IDeviceInformation> heard) where TTerminal : Terminal
         {
-            Action<Terminal> play = t => raise((TT)t);
-            return new object[] { TypeOf<TT>(), play, heard };
+            Action<Terminal> play = t => raise((TTerminal)t);
+            return new object[] { TypeOf<TTerminal>(), play, heard };
         }
 
-        private static object[] Note<TT, TA>(TA args, Func<TT, Action<object, TA>> raise, Action<IFunlineEventSection, IDeviceInformation, TA> heard) where TT : Terminal
+        private static object[] NotificationRow<TTerminal, TArgs>(TArgs args, Func<TTerminal, Action<object, TArgs>> raise, Action<IFunlineEventSection, IDeviceInformation, TArgs> heard) where TTerminal : Terminal
         {
-            return Row<TT>(t => raise(t)(t, args), (a, d) => heard(a.FunlineEventSection.Received(1), d, args));
+            return Row<TTerminal>(t => raise(t)(t, args), (a, d) => heard(a.FunlineEventSection.Received(1), d, args));
         }
 
         public static IEnumerable<object[]> Requests()
         {
-            yield return Req(new CardIdentificationLORRIVEXAccessEventArguments(), new CardIdentificationLORRIVEXAccessResult(), (s, d, a) => s.LORRIVEXAccessCardIdentificationRequest(d, a), (LORRIVEXAccess t) => t.CardIdentificationRequested.Invoke);
-            yield return Req(new ButtonPressedEventArguments(), new ButtonPressedLORRIVEXAccessResult(), (s, d, a) => s.LORRIVEXAccessButtonPressedRequest(d, a), (LORRIVEXAccess t) => t.ButtonPressed.Invoke);
-            yield return Req(new CardIdentificationLORRIVEXCashEventArguments(), new CardIdentificationLORRIVEXCashResult(), (s, d, a) => s.LORRIVEXCashCardIdentificationRequest(d, a), (LORRIVEXCash t) => t.CardIdentificationRequested.Invoke);
-            yield return Req(new CashInsertedEventArguments(), new CashInsertedGeneralResult(), (s, d, a) => s.LORRIVEXCashCashInsertRequest(d, a), (LORRIVEXCash t) => t.CashInserted.Invoke);
-            yield return Req(new CardIdentificationLORRIVEXCentralEventArguments(), new CardIdentificationLORRIVEXCentralResult(), (s, d, a) => s.LORRIVEXCentralCardIdentificationRequest(d, a), (LORRIVEXCentral t) => t.CardIdentificationRequested.Invoke);
-            yield return Req(new ButtonPressedEventArguments(), new ButtonPressedLORRIVEXCentralResult(), (s, d, a) => s.LORRIVEXCentralButtonPressedRequest(d, a), (LORRIVEXCentral t) => t.ButtonPressed.Invoke);
-            yield return Req(new DirectAccessControlEventArguments(), new DirectAccessControlLORRIVEXCentralResult(), (s, d, a) => s.LORRIVEXCentralDirectAccessControlExecutedRequest(d, a), (LORRIVEXCentral t) => t.DirectAccessControlExecuted.Invoke);
-            yield return Req(new CardIdentificationLORRIVEXInfoEventArguments(), new CardIdentificationLORRIVEXInfoResult(), (s, d, a) => s.LORRIVEXInfoCardIdentificationRequest(d, a), (LORRIVEXInfo t) => t.CardIdentificationRequested.Invoke);
-            yield return Req(new CardIdentificationLORRIVEXReturnEventArguments(), new CardIdentificationLORRIVEXReturnResult(), (s, d, a) => s.LORRIVEXReturnCardIdentificationRequest(d, a), (LORRIVEXReturn t) => t.CardIdentificationRequested.Invoke);
-            yield return Req(new CardIdentificationLORRIVEXTimeEventArguments(), new CardIdentificationLORRIVEXTimeResult(), (s, d, a) => s.LORRIVEXTimeCardIdentificationRequest(d, a), (LORRIVEXTime t) => t.CardIdentificationRequested.Invoke);
-            yield return Req(new CardIdentificationLORRIVEXVending6100GaldazaEventArguments(), new CardIdentificationLORRIVEXVending6100GaldazaResult(), (s, d, a) => s.LORRIVEXVending6100GaldazaCardIdentificationRequest(d, a), (LORRIVEXVending6100Galdaza t) => t.CardIdentificationRequested.Invoke);
-            yield return Req(new CardIdentificationLORRIVEXVendoEventArguments(), new CardIdentificationLORRIVEXVendoResult(), (s, d, a) => s.LORRIVEXVendoCardIdentificationRequest(d, a), (LORRIVEXVendo t) => t.CardIdentificationRequested.Invoke);
-            yield return Req(new ReaderStatusLORRIVEXVendoEventArguments(), new ReaderStatusLORRIVEXVendoResult(), (s, d, a) => s.LORRIVEXVendoReaderStatusRequest(d, a), (LORRIVEXVendo t) => t.ReaderStatusRequested.Invoke);
-            yield return Req(new ReaderInfoLORRIVEXVendoEventArguments(), new ReaderInfoLORRIVEXVendoResult(), (s, d, a) => s.LORRIVEXVendoReaderInfoRequest(d, a), (LORRIVEXVendo t) => t.ReaderInfoRequested.Invoke);
-            yield return Req(new GetInfoLORRIVEXVendoEventArguments(), new GetInfoLORRIVEXVendoResult(), (s, d, a) => s.LORRIVEXVendoGetInfoRequest(d, a), (LORRIVEXVendo t) => t.GetInfoRequested.Invoke);
-            yield return Req(new EventInfoLORRIVEXVendoEventArguments(), new EventInfoLORRIVEXVendoResult(), (s, d, a) => s.LORRIVEXVendoEventInfoRequest(d, a), (LORRIVEXVendo t) => t.EventInfoRequested.Invoke);
-            yield return Req(new EventInfoExtendedLORRIVEXVendoEventArguments(), new EventInfoExtendedLORRIVEXVendoResult(), (s, d, a) => s.LORRIVEXVendoEventInfoExtendedRequest(d, a), (LORRIVEXVendo t) => t.EventInfoExtendedRequested.Invoke);
-            yield return Req(new CardIdentificationLORRIVEXVending6100EventArguments(), new CardIdentificationLORRIVEXVending6100Result(), (s, d, a) => s.LORRIVEXVending6100CardIdentificationRequest(d, a), (LORRIVEXVending6100 t) => t.CardIdentificationRequested.Invoke);
-            yield return Req(new ProductVendingLORRIVEXVending6100EventArguments(), new ProductVendingLORRIVEXVending6100Result(), (s, d, a) => s.LORRIVEXVending6100ProductVendingRequest(d, a), (LORRIVEXVending6100 t) => t.ProductVending.Invoke);
-            yield return Req(new EndOfVendLORRIVEXVending6100EventArguments(), new EndOfVendLORRIVEXVending6100Result(), (s, d, a) => s.LORRIVEXVending6100EndOfVendRequest(d, a), (LORRIVEXVending6100 t) => t.EndOfVend.Invoke);
-            yield return Req(new RevalueLORRIVEXVending6100EventArguments(), new RevalueLORRIVEXVending6100Result(), (s, d, a) => s.LORRIVEXVending6100RevalueRequest(d, a), (LORRIVEXVending6100 t) => t.Revalue.Invoke);
+            yield return RequestRow(new CardIdentificationLORRIVEXAccessEventArguments(), new CardIdentificationLORRIVEXAccessResult(), (s, d, a) => s.LORRIVEXAccessCardIdentificationRequest(d, a), (LORRIVEXAccess t) => t.CardIdentificationRequested.Invoke);
+            yield return RequestRow(new ButtonPressedEventArguments(), new ButtonPressedLORRIVEXAccessResult(), (s, d, a) => s.LORRIVEXAccessButtonPressedRequest(d, a), (LORRIVEXAccess t) => t.ButtonPressed.Invoke);
+            yield return RequestRow(new CardIdentificationLORRIVEXCashEventArguments(), new CardIdentificationLORRIVEXCashResult(), (s, d, a) => s.LORRIVEXCashCardIdentificationRequest(d, a), (LORRIVEXCash t) => t.CardIdentificationRequested.Invoke);
+            yield return RequestRow(new CashInsertedEventArguments(), new CashInsertedGeneralResult(), (s, d, a) => s.LORRIVEXCashCashInsertRequest(d, a), (LORRIVEXCash t) => t.CashInserted.Invoke);
+            yield return RequestRow(new CardIdentificationLORRIVEXCentralEventArguments(), new CardIdentificationLORRIVEXCentralResult(), (s, d, a) => s.LORRIVEXCentralCardIdentificationRequest(d, a), (LORRIVEXCentral t) => t.CardIdentificationRequested.Invoke);
+            yield return RequestRow(new ButtonPressedEventArguments(), new ButtonPressedLORRIVEXCentralResult(), (s, d, a) => s.LORRIVEXCentralButtonPressedRequest(d, a), (LORRIVEXCentral t) => t.ButtonPressed.Invoke);
+            yield return RequestRow(new DirectAccessControlEventArguments(), new DirectAccessControlLORRIVEXCentralResult(), (s, d, a) => s.LORRIVEXCentralDirectAccessControlExecutedRequest(d, a), (LORRIVEXCentral t) => t.DirectAccessControlExecuted.Invoke);
+            yield return RequestRow(new CardIdentificationLORRIVEXInfoEventArguments(), new CardIdentificationLORRIVEXInfoResult(), (s, d, a) => s.LORRIVEXInfoCardIdentificationRequest(d, a), (LORRIVEXInfo t) => t.CardIdentificationRequested.Invoke);
+            yield return RequestRow(new CardIdentificationLORRIVEXReturnEventArguments(), new CardIdentificationLORRIVEXReturnResult(), (s, d, a) => s.LORRIVEXReturnCardIdentificationRequest(d, a), (LORRIVEXReturn t) => t.CardIdentificationRequested.Invoke);
+            yield return RequestRow(new CardIdentificationLORRIVEXTimeEventArguments(), new CardIdentificationLORRIVEXTimeResult(), (s, d, a) => s.LORRIVEXTimeCardIdentificationRequest(d, a), (LORRIVEXTime t) => t.CardIdentificationRequested.Invoke);
+            yield return RequestRow(new CardIdentificationLORRIVEXVending6100GaldazaEventArguments(), new CardIdentificationLORRIVEXVending6100GaldazaResult(), (s, d, a) => s.LORRIVEXVending6100GaldazaCardIdentificationRequest(d, a), (LORRIVEXVending6100Galdaza t) => t.CardIdentificationRequested.Invoke);
+            yield return RequestRow(new CardIdentificationLORRIVEXVendoEventArguments(), new CardIdentificationLORRIVEXVendoResult(), (s, d, a) => s.LORRIVEXVendoCardIdentificationRequest(d, a), (LORRIVEXVendo t) => t.CardIdentificationRequested.Invoke);
+            yield return RequestRow(new ReaderStatusLORRIVEXVendoEventArguments(), new ReaderStatusLORRIVEXVendoResult(), (s, d, a) => s.LORRIVEXVendoReaderStatusRequest(d, a), (LORRIVEXVendo t) => t.ReaderStatusRequested.Invoke);
+            yield return RequestRow(new ReaderInfoLORRIVEXVendoEventArguments(), new ReaderInfoLORRIVEXVendoResult(), (s, d, a) => s.LORRIVEXVendoReaderInfoRequest(d, a), (LORRIVEXVendo t) => t.ReaderInfoRequested.Invoke);
+            yield return RequestRow(new GetInfoLORRIVEXVendoEventArguments(), new GetInfoLORRIVEXVendoResult(), (s, d, a) => s.LORRIVEXVendoGetInfoRequest(d, a), (LORRIVEXVendo t) => t.GetInfoRequested.Invoke);
+            yield return RequestRow(new EventInfoLORRIVEXVendoEventArguments(), new EventInfoLORRIVEXVendoResult(), (s, d, a) => s.LORRIVEXVendoEventInfoRequest(d, a), (LORRIVEXVendo t) => t.EventInfoRequested.Invoke);
+            yield return RequestRow(new EventInfoExtendedLORRIVEXVendoEventArguments(), new EventInfoExtendedLORRIVEXVendoResult(), (s, d, a) => s.LORRIVEXVendoEventInfoExtendedRequest(d, a), (LORRIVEXVendo t) => t.EventInfoExtendedRequested.Invoke);
+            yield return RequestRow(new CardIdentificationLORRIVEXVending6100EventArguments(), new CardIdentificationLORRIVEXVending6100Result(), (s, d, a) => s.LORRIVEXVending6100CardIdentificationRequest(d, a), (LORRIVEXVending6100 t) => t.CardIdentificationRequested.Invoke);
+            yield return RequestRow(new ProductVendingLORRIVEXVending6100EventArguments(), new ProductVendingLORRIVEXVending6100Result(), (s, d, a) => s.LORRIVEXVending6100ProductVendingRequest(d, a), (LORRIVEXVending6100 t) => t.ProductVending.Invoke);
+            yield return RequestRow(new EndOfVendLORRIVEXVending6100EventArguments(), new EndOfVendLORRIVEXVending6100Result(), (s, d, a) => s.LORRIVEXVending6100EndOfVendRequest(d, a), (LORRIVEXVending6100 t) => t.EndOfVend.Invoke);
+            yield return RequestRow(new RevalueLORRIVEXVending6100EventArguments(), new RevalueLORRIVEXVending6100Result(), (s, d, a) => s.LORRIVEXVending6100RevalueRequest(d, a), (LORRIVEXVending6100 t) => t.Revalue.Invoke);
         }
 
         [Theory]
@@ -215,16 +215,16 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             yield return Row((LORRIVEXTime t) => t.ActionCancelled(t), (a, d) => a.FunlineEventSection.Received(1).ActionCancelledNotification(d));
             yield return Row((LORRIVEXTime t) => t.BookingsAvailableNotification(t, EventArgs.Empty), (a, d) => a.FunlineEventSection.Received(1).BookingsAvailable(d));
             yield return Row((LORRIVEXTime t) => t.CommunicationDebug(t, true, "frame"), (a, d) => a.Received(1).CommunicationDebug(d, true, "frame"));
-            yield return Note(new DataReceivedVending6100EventArguments(), (LORRIVEXVending6100 t) => t.DataReceived.Invoke, (s, d, a) => s.LORRIVEXVending6100DataReceivedNotification(d, a));
-            yield return Note(new DirectAccessControlEventArguments(), (LORRIVEXVending6100 t) => t.DirectAccessControlExecuted.Invoke, (s, d, a) => s.DirectAccessControlExecutedNotification(d, a));
-            yield return Note(new DirectAccessControlEventArguments(), (LORRIVEXAccess t) => t.DirectAccessControlExecuted.Invoke, (s, d, a) => s.DirectAccessControlExecutedNotification(d, a));
-            yield return Note(new ActionStartedLORRIVEXAccessEventArguments(), (LORRIVEXAccess t) => t.ActionStarted.Invoke, (s, d, a) => s.LORRIVEXAccessActionStartedNotification(d, a));
-            yield return Note(new ActionStartedLORRIVEXCentralEventArguments(), (LORRIVEXCentral t) => t.ActionStarted.Invoke, (s, d, a) => s.LORRIVEXCentralActionStartedNotification(d, a));
-            yield return Note(new ActionStartedLORRIVEXReturnEventArguments(), (LORRIVEXReturn t) => t.ActionStarted.Invoke, (s, d, a) => s.LORRIVEXReturnActionStartedNotification(d, a));
-            yield return Note(new AlarmFiredEventArguments(), (LORRIVEXReturn t) => t.AlarmFired.Invoke, (s, d, a) => s.LORRIVEXReturnAlarmFiredNotification(d, a));
-            yield return Note(new ActionStartedLORRIVEXTimeEventArguments(), (LORRIVEXTime t) => t.ActionStarted.Invoke, (s, d, a) => s.LORRIVEXTimeActionStartedNotification(d, a));
-            yield return Note(new ActionStartedLORRIVEXVending6100GaldazaEventArguments(), (LORRIVEXVending6100Galdaza t) => t.ActionStarted.Invoke, (s, d, a) => s.LORRIVEXVending6100GaldazaActionStartedNotification(d, a));
-            yield return Note(new CashCollectedEventArguments(), (LORRIVEXCash t) => t.CashCollected.Invoke, (s, d, a) => s.LORRIVEXCashCashCollectedNotification(d, a));
+            yield return NotificationRow(new DataReceivedVending6100EventArguments(), (LORRIVEXVending6100 t) => t.DataReceived.Invoke, (s, d, a) => s.LORRIVEXVending6100DataReceivedNotification(d, a));
+            yield return NotificationRow(new DirectAccessControlEventArguments(), (LORRIVEXVending6100 t) => t.DirectAccessControlExecuted.Invoke, (s, d, a) => s.DirectAccessControlExecutedNotification(d, a));
+            yield return NotificationRow(new DirectAccessControlEventArguments(), (LORRIVEXAccess t) => t.DirectAccessControlExecuted.Invoke, (s, d, a) => s.DirectAccessControlExecutedNotification(d, a));
+            yield return NotificationRow(new ActionStartedLORRIVEXAccessEventArguments(), (LORRIVEXAccess t) => t.ActionStarted.Invoke, (s, d, a) => s.LORRIVEXAccessActionStartedNotification(d, a));
+            yield return NotificationRow(new ActionStartedLORRIVEXCentralEventArguments(), (LORRIVEXCentral t) => t.ActionStarted.Invoke, (s, d, a) => s.LORRIVEXCentralActionStartedNotification(d, a));
+            yield return NotificationRow(new ActionStartedLORRIVEXReturnEventArguments(), (LORRIVEXReturn t) => t.ActionStarted.Invoke, (s, d, a) => s.LORRIVEXReturnActionStartedNotification(d, a));
+            yield return NotificationRow(new AlarmFiredEventArguments(), (LORRIVEXReturn t) => t.AlarmFired.Invoke, (s, d, a) => s.LORRIVEXReturnAlarmFiredNotification(d, a));
+            yield return NotificationRow(new ActionStartedLORRIVEXTimeEventArguments(), (LORRIVEXTime t) => t.ActionStarted.Invoke, (s, d, a) => s.LORRIVEXTimeActionStartedNotification(d, a));
+            yield return NotificationRow(new ActionStartedLORRIVEXVending6100GaldazaEventArguments(), (LORRIVEXVending6100Galdaza t) => t.ActionStarted.Invoke, (s, d, a) => s.LORRIVEXVending6100GaldazaActionStartedNotification(d, a));
+            yield return NotificationRow(new CashCollectedEventArguments(), (LORRIVEXCash t) => t.CashCollected.Invoke, (s, d, a) => s.LORRIVEXCashCashCollectedNotification(d, a));
         }
 
         /// <summary>

@@ -16,7 +16,6 @@ using LORRIVEX.Comms.Devices.FunLine.Control;
 using LORRIVEX.Comms.Devices.FunLine.Identification;
 using LORRIVEX.Comms.Devices.FunLine.Results;
 using Xunit;
-using T = LORRIVEX.Comms.AccessEngine.Data.ManagedDeviceType;
 
 namespace LORRIVEX.Comms.AccessEngine.Tests
 {
@@ -46,7 +45,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
         }
 
         /// <summary>Creates and adds a funline device; its endpoint is 127.0.0.1:port.</summary>
-        private DeviceInformation Add(T type, int port = 1, byte address = 0xFF)
+        private DeviceInformation Add(ManagedDeviceType type, int port = 1, byte address = 0xFF)
         {
             _adapter = _adapter ?? RegisterAdapter();
             var device = (DeviceInformation)Engine.CreateFunlineDevice(type, "owner", "127.0.0.1", port, address);
@@ -55,7 +54,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
         }
 
         /// <summary>Adds a device whose endpoint is a listener, and starts it.</summary>
-        private DeviceInformation Started(T type)
+        private DeviceInformation Started(ManagedDeviceType type)
         {
             var device = Add(type, PortOf(Listening()));
             Assert.True(Commands.Start(device));
@@ -135,7 +134,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
             }
         }
 
-        private void AssertForwarded(T type, string command, string expected)
+        private void AssertForwarded(ManagedDeviceType type, string command, string expected)
         {
             var device = Add(type);
             Send(command, device);
@@ -146,7 +145,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
         public void AVendoStartsWithoutDeviceAddressingTestsItsConnectionAndStops()
         {
             var listener = Listening();
-            var device = Add(T.LORRIVEXVendo, PortOf(listener));
+            var device = Add(ManagedDeviceType.LORRIVEXVendo, PortOf(listener));
             device.FunlinePropertiesSection.UseDeviceAddress = true;
 
             Assert.True(Commands.Start(device));
@@ -167,7 +166,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
         public void StartAgainstNoListenerReturnsFalseWhileStartReconnectingMarksTheDeviceStarted()
         {
             var closed = Listening();
-            var device = Add(T.LORRIVEXVendo, PortOf(closed));
+            var device = Add(ManagedDeviceType.LORRIVEXVendo, PortOf(closed));
             closed.Stop();
             device.FunlinePropertiesSection.UseDeviceAddress = true;
 
@@ -184,7 +183,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
         [Fact]
         public void AddressDateIdentificationAndBaptismReachTheTerminal()
         {
-            var device = Started(T.LORRIVEXAccess);
+            var device = Started(ManagedDeviceType.LORRIVEXAccess);
             var terminal = TerminalOf(device);
             var identification = new TerminalIdentification();
             terminal.Identification = identification;
@@ -209,7 +208,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
         [Fact]
         public void ResetGoesToTheTerminalOrThroughTheConfiguratorOnPort8208()
         {
-            var device = Started(T.LORRIVEXCash);
+            var device = Started(ManagedDeviceType.LORRIVEXCash);
             Listening(8208);
 
             Assert.True(Commands.Reset(device, true));
@@ -227,7 +226,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
         [Fact]
         public void ResetWithTheConfigurationPortRestartsATimeTerminalOverTelnet()
         {
-            var device = Add(T.LORRIVEXTime);
+            var device = Add(ManagedDeviceType.LORRIVEXTime);
             var listener = Listening(23);
 
             Assert.True(Commands.Reset(device, true));
@@ -257,7 +256,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
         [Fact]
         public void BookingsAndCentralBookingsAreTakenOffTheTerminal()
         {
-            var device = Started(T.LORRIVEXCentral);
+            var device = Started(ManagedDeviceType.LORRIVEXCentral);
             var terminal = TerminalOf(device);
             var entries = Enumerable.Range(0, 4).Select(x => new BookingEntryLORRIVEXCentral()).ToArray();
 
@@ -279,7 +278,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
         [Fact]
         public void GetBookingsWithoutALimitTakesAllAndEndsAfterThreeIdlePolls()
         {
-            var device = Add(T.LORRIVEXAccess);
+            var device = Add(ManagedDeviceType.LORRIVEXAccess);
             var terminal = TerminalOf(device);
             terminal.Bookings.AddRange(new[] { new BookingEntry(), new BookingEntry() });
 
@@ -292,7 +291,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
         [Fact]
         public void PropertiesSettingsReachTheTerminalAndReadBack()
         {
-            var access = Add(T.LORRIVEXAccess, 1, 0x12);
+            var access = Add(ManagedDeviceType.LORRIVEXAccess, 1, 0x12);
             var properties = access.FunlinePropertiesSection;
             var terminal = TerminalOf(access);
             properties.TextEncoding = Encoding.UTF8;
@@ -313,17 +312,17 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
                     properties.AutoReconnectInactivityInterval, properties.OnlineMode, properties.IsSlave, properties.ResponseTimeout,
                     properties.TerminalType, properties.RemoteLocation, properties.LastException, properties.BookingsAvailable });
 
-            var time = Add(T.LORRIVEXTime);
+            var time = Add(ManagedDeviceType.LORRIVEXTime);
             time.FunlinePropertiesSection.SendingPrice = true;
             Assert.True(((LORRIVEXTime)TerminalOf(time)).SendingPrice);
 
-            var vendo = Add(T.LORRIVEXVendo);
+            var vendo = Add(ManagedDeviceType.LORRIVEXVendo);
             vendo.FunlinePropertiesSection.UseDeviceAddress = true;
             vendo.FunlinePropertiesSection.UseMifareEmulation = true;
             Assert.True(((LORRIVEXVendo)TerminalOf(vendo)).UseDeviceAddress && ((LORRIVEXVendo)TerminalOf(vendo)).UseMifareEmulation);
             Assert.True(vendo.FunlinePropertiesSection.UseDeviceAddress && vendo.FunlinePropertiesSection.UseMifareEmulation);
 
-            var vending = Add(T.LORRIVEXVending6100);
+            var vending = Add(ManagedDeviceType.LORRIVEXVending6100);
             ((LORRIVEXVending6100)TerminalOf(vending)).VendingTerminalDisabled = true;
             Assert.True(vending.FunlinePropertiesSection.IsLorrivexVending6100TerminalDisabled);
         }
@@ -334,7 +333,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
         public void PropertiesWithoutATerminalReadDefaultsUntilTheDeviceIsAdded()
         {
             _adapter = RegisterAdapter();
-            var device = Engine.CreateFunlineDevice(T.LORRIVEXVending6100, "owner", "127.0.0.1", 1, 0x12);
+            var device = Engine.CreateFunlineDevice(ManagedDeviceType.LORRIVEXVending6100, "owner", "127.0.0.1", 1, 0x12);
             var properties = device.FunlinePropertiesSection;
             properties.Address = 9;
 
@@ -349,7 +348,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
         [Fact]
         public void TypeBoundPropertiesReadDefaultsOnOtherTerminalTypes()
         {
-            var device = Add(T.LORRIVEXCash);
+            var device = Add(ManagedDeviceType.LORRIVEXCash);
             var properties = device.FunlinePropertiesSection;
             var encoding = TerminalOf(device).DataEncoding;
             properties.TextEncoding = Encoding.UTF32;
@@ -364,20 +363,20 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
 
         // Info and centre status commands, and direct access control
         [Theory]
-        [InlineData(T.LORRIVEXAccess, "BeginSendInfo")]
-        [InlineData(T.LORRIVEXAccess, "BeginSendInfoExtended")]
-        [InlineData(T.LORRIVEXAccess, "BeginSendInfoExtendedWithAccountNumber")]
-        [InlineData(T.LORRIVEXAccess, "BeginSendCenterStatus", "BeginSendCenterStatus 01-02 hi True 2")]
-        [InlineData(T.LORRIVEXAccess, "BeginSendCenterStatusExtended")]
-        [InlineData(T.LORRIVEXAccess, "BeginSendCenterStatusExtendedWithAccountNumber")]
-        [InlineData(T.LORRIVEXCentral, "BeginSendCenterStatus", "BeginSendCenterStatus 01-02 hi True 2")]
-        [InlineData(T.LORRIVEXCentral, "BeginSendCenterStatusExtended")]
-        [InlineData(T.LORRIVEXCentral, "BeginSendCenterInfoExtended")]
-        [InlineData(T.LORRIVEXCentral, "BeginSendCenterInfoExtendedWithAccountNumber")]
-        [InlineData(T.LORRIVEXAccess, "ExecuteDirectAccessControl", "ExecuteDirectAccessControl")]
-        [InlineData(T.LORRIVEXCentral, "ExecuteDirectAccessControl", "ExecuteDirectAccessControl")]
-        [InlineData(T.LORRIVEXReturn, "ExecuteDirectAccessControl", "ExecuteDirectReturnControl")]
-        public void InfoAndCentreStatusCommandsReachTheirTerminal(T type, string command, string expected = null)
+        [InlineData(ManagedDeviceType.LORRIVEXAccess, "BeginSendInfo")]
+        [InlineData(ManagedDeviceType.LORRIVEXAccess, "BeginSendInfoExtended")]
+        [InlineData(ManagedDeviceType.LORRIVEXAccess, "BeginSendInfoExtendedWithAccountNumber")]
+        [InlineData(ManagedDeviceType.LORRIVEXAccess, "BeginSendCenterStatus", "BeginSendCenterStatus 01-02 hi True 2")]
+        [InlineData(ManagedDeviceType.LORRIVEXAccess, "BeginSendCenterStatusExtended")]
+        [InlineData(ManagedDeviceType.LORRIVEXAccess, "BeginSendCenterStatusExtendedWithAccountNumber")]
+        [InlineData(ManagedDeviceType.LORRIVEXCentral, "BeginSendCenterStatus", "BeginSendCenterStatus 01-02 hi True 2")]
+        [InlineData(ManagedDeviceType.LORRIVEXCentral, "BeginSendCenterStatusExtended")]
+        [InlineData(ManagedDeviceType.LORRIVEXCentral, "BeginSendCenterInfoExtended")]
+        [InlineData(ManagedDeviceType.LORRIVEXCentral, "BeginSendCenterInfoExtendedWithAccountNumber")]
+        [InlineData(ManagedDeviceType.LORRIVEXAccess, "ExecuteDirectAccessControl", "ExecuteDirectAccessControl")]
+        [InlineData(ManagedDeviceType.LORRIVEXCentral, "ExecuteDirectAccessControl", "ExecuteDirectAccessControl")]
+        [InlineData(ManagedDeviceType.LORRIVEXReturn, "ExecuteDirectAccessControl", "ExecuteDirectReturnControl")]
+        public void InfoAndCentreStatusCommandsReachTheirTerminal(ManagedDeviceType type, string command, string expected = null)
         {
             AssertForwarded(type, command, expected ?? command + " 01-02 hi True");
         }
@@ -385,7 +384,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
         [Fact]
         public void LockerPermissionCommandsReachTheCentralTerminal()
         {
-            var device = Add(T.LORRIVEXCentral);
+            var device = Add(ManagedDeviceType.LORRIVEXCentral);
             var p = new[] { new CardPermission(), new CardPermission(), new CardPermission() };
 
             Commands.AppendPermissions(device, 1, new List<CardPermission>() { p[0], p[1] });
@@ -400,14 +399,14 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
 
         // Cash, LCD, buzzer, time and custom dialog commands
         [Theory]
-        [InlineData(T.LORRIVEXCash, "BeginCashValueQuery", "BeginCashValueQuery")]
-        [InlineData(T.LORRIVEXCash, "BeginLimitCollect", "BeginLimitCollect 7")]
-        [InlineData(T.LORRIVEXInfo, "BeginSetLCDMessage", "BeginSetLCDMessage 01-02")]
-        [InlineData(T.LORRIVEXReturn, "BeginBuzzerControl", "BeginBuzzerControl 00:00:02")]
-        [InlineData(T.LORRIVEXTime, "BeginSetTime", "BeginSetTime 2024-05-06T07:08:09 3 4 5")]
-        [InlineData(T.LORRIVEXTime, "BeginSetTimeWithLockMode", "BeginSetTimeWithLockMode 2024-05-06T07:08:09 3 4 5 2")]
-        [InlineData(T.LORRIVEXVendo, "BeginCustomDialog", "BeginCustomDialog 01-02 True 9")]
-        public void CashDisplayBuzzerTimeAndDialogCommandsReachTheirTerminal(T type, string command, string expected)
+        [InlineData(ManagedDeviceType.LORRIVEXCash, "BeginCashValueQuery", "BeginCashValueQuery")]
+        [InlineData(ManagedDeviceType.LORRIVEXCash, "BeginLimitCollect", "BeginLimitCollect 7")]
+        [InlineData(ManagedDeviceType.LORRIVEXInfo, "BeginSetLCDMessage", "BeginSetLCDMessage 01-02")]
+        [InlineData(ManagedDeviceType.LORRIVEXReturn, "BeginBuzzerControl", "BeginBuzzerControl 00:00:02")]
+        [InlineData(ManagedDeviceType.LORRIVEXTime, "BeginSetTime", "BeginSetTime 2024-05-06T07:08:09 3 4 5")]
+        [InlineData(ManagedDeviceType.LORRIVEXTime, "BeginSetTimeWithLockMode", "BeginSetTimeWithLockMode 2024-05-06T07:08:09 3 4 5 2")]
+        [InlineData(ManagedDeviceType.LORRIVEXVendo, "BeginCustomDialog", "BeginCustomDialog 01-02 True 9")]
+        public void CashDisplayBuzzerTimeAndDialogCommandsReachTheirTerminal(ManagedDeviceType type, string command, string expected)
         {
             AssertForwarded(type, command, expected);
         }
@@ -431,7 +430,7 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
         [InlineData("SendPutReaderData", "SendPutReaderData 2024-05-06T07:08:09")]
         public void VendoCommandsReturnTheTerminalsAnswer(string command, string expected)
         {
-            var device = Add(T.LORRIVEXVendo);
+            var device = Add(ManagedDeviceType.LORRIVEXVendo);
             var terminal = (LORRIVEXVendo)TerminalOf(device);
             var answers = new object[] { terminal.SynchronizeAnswer = new SynchronizeLORRIVEXVendoResult(), terminal.ListAnswer = new ListLORRIVEXVendoResult(),
                 terminal.EventAnswer = new EventLORRIVEXVendoResult(), terminal.StatusAnswer = new GetStatusLORRIVEXVendoResult(),
@@ -444,21 +443,21 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
 
         // The vend cycle on a Vending 6100 and a Galdaza, and the 6100's administration
         [Theory]
-        [InlineData(T.LORRIVEXVending6100, "BeginPrepareIteration", "BeginPrepareIteration 1 [1]")]
-        [InlineData(T.LORRIVEXVending6100Galdaza, "BeginPrepareIteration", "BeginPrepareIteration 1 [1]")]
-        [InlineData(T.LORRIVEXVending6100, "BeginAbortVend", "BeginAbortVend 1")]
-        [InlineData(T.LORRIVEXVending6100Galdaza, "BeginAbortVend", "BeginAbortVend 1")]
-        [InlineData(T.LORRIVEXVending6100, "BeginRevalueAmountVend", "BeginRevalueAmountVend 1 2 300")]
-        [InlineData(T.LORRIVEXVending6100Galdaza, "BeginRevalueAmountVend", "BeginRevalueAmountVend 1 2 300")]
-        [InlineData(T.LORRIVEXVending6100, "BeginMifareUnknownSectorErrorVend", "BeginMifareUnknownSectorErrorVend 1 2 01-02")]
-        [InlineData(T.LORRIVEXVending6100Galdaza, "BeginMifareUnknownSectorErrorVend", "BeginMifareUnknownSectorErrorVend 1 2 01-02")]
-        [InlineData(T.LORRIVEXVending6100Galdaza, "BeginSetReaderMode", "BeginSetReaderMode 1")]
-        [InlineData(T.LORRIVEXVending6100Galdaza, "BeginGoChargingTime", "BeginGoChargingTime")]
-        [InlineData(T.LORRIVEXVending6100, "LorrivexVending6100GetJournal", "GetJournal 4")]
-        [InlineData(T.LORRIVEXVending6100, "ExecuteDirectVending6100Control", "ExecuteDirectAccessControl 123456 1.5 30 t")]
-        [InlineData(T.LORRIVEXVending6100, "LorrivexVending6100SetPriceList", "SetPriceList 4 1 2 [1]")]
-        [InlineData(T.LORRIVEXVending6100, "LorrivexVending6100ResetMDB", "ResetMDB 1")]
-        public void VendingCommandsReachTheirTerminal(T type, string command, string expected)
+        [InlineData(ManagedDeviceType.LORRIVEXVending6100, "BeginPrepareIteration", "BeginPrepareIteration 1 [1]")]
+        [InlineData(ManagedDeviceType.LORRIVEXVending6100Galdaza, "BeginPrepareIteration", "BeginPrepareIteration 1 [1]")]
+        [InlineData(ManagedDeviceType.LORRIVEXVending6100, "BeginAbortVend", "BeginAbortVend 1")]
+        [InlineData(ManagedDeviceType.LORRIVEXVending6100Galdaza, "BeginAbortVend", "BeginAbortVend 1")]
+        [InlineData(ManagedDeviceType.LORRIVEXVending6100, "BeginRevalueAmountVend", "BeginRevalueAmountVend 1 2 300")]
+        [InlineData(ManagedDeviceType.LORRIVEXVending6100Galdaza, "BeginRevalueAmountVend", "BeginRevalueAmountVend 1 2 300")]
+        [InlineData(ManagedDeviceType.LORRIVEXVending6100, "BeginMifareUnknownSectorErrorVend", "BeginMifareUnknownSectorErrorVend 1 2 01-02")]
+        [InlineData(ManagedDeviceType.LORRIVEXVending6100Galdaza, "BeginMifareUnknownSectorErrorVend", "BeginMifareUnknownSectorErrorVend 1 2 01-02")]
+        [InlineData(ManagedDeviceType.LORRIVEXVending6100Galdaza, "BeginSetReaderMode", "BeginSetReaderMode 1")]
+        [InlineData(ManagedDeviceType.LORRIVEXVending6100Galdaza, "BeginGoChargingTime", "BeginGoChargingTime")]
+        [InlineData(ManagedDeviceType.LORRIVEXVending6100, "LorrivexVending6100GetJournal", "GetJournal 4")]
+        [InlineData(ManagedDeviceType.LORRIVEXVending6100, "ExecuteDirectVending6100Control", "ExecuteDirectAccessControl 123456 1.5 30 t")]
+        [InlineData(ManagedDeviceType.LORRIVEXVending6100, "LorrivexVending6100SetPriceList", "SetPriceList 4 1 2 [1]")]
+        [InlineData(ManagedDeviceType.LORRIVEXVending6100, "LorrivexVending6100ResetMDB", "ResetMDB 1")]
+        public void VendingCommandsReachTheirTerminal(ManagedDeviceType type, string command, string expected)
         {
             AssertForwarded(type, command, expected);
         }
@@ -481,8 +480,8 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
         [InlineData("LorrivexVending6100ResetMDB", null)]
         public void AnUnmanagedDeviceIsRejectedRecordedAndRethrown(string command, Type expected)
         {
-            Add(T.LORRIVEXVending6100);
-            var unmanaged = (DeviceInformation)Engine.CreateFunlineDevice(T.LORRIVEXVending6100, "owner", "127.0.0.1", 1);
+            Add(ManagedDeviceType.LORRIVEXVending6100);
+            var unmanaged = (DeviceInformation)Engine.CreateFunlineDevice(ManagedDeviceType.LORRIVEXVending6100, "owner", "127.0.0.1", 1);
             Engine.LastCommandException = null;
 
             var thrown = Record.Exception(() => Send(command, unmanaged));
@@ -493,21 +492,21 @@ namespace LORRIVEX.Comms.AccessEngine.Tests
 
         // A command meant for another terminal type is refused; only the 6100 commands leave it unrecorded.
         [Theory]
-        [InlineData(T.LORRIVEXCash, "ExecuteDirectAccessControl", typeof(ArgumentOutOfRangeException))]
-        [InlineData(T.LORRIVEXAccess, "AppendPermissions", typeof(ArgumentOutOfRangeException))]
-        [InlineData(T.LORRIVEXAccess, "ClearAllPermissions", typeof(ArgumentOutOfRangeException))]
-        [InlineData(T.LORRIVEXAccess, "GetPermissions", typeof(ArgumentOutOfRangeException))]
-        [InlineData(T.LORRIVEXVending6100, "SendSynchronize", typeof(ArgumentOutOfRangeException))]
-        [InlineData(T.LORRIVEXCentral, "BeginSendInfo", typeof(Exception))]
-        [InlineData(T.LORRIVEXCentral, "BeginSendCenterStatusExtendedWithAccountNumber", typeof(Exception))]
-        [InlineData(T.LORRIVEXCash, "BeginSendCenterStatus", typeof(Exception))]
-        [InlineData(T.LORRIVEXAccess, "BeginBuzzerControl", typeof(Exception))]
-        [InlineData(T.LORRIVEXAccess, "BeginSetTimeWithLockMode", typeof(Exception))]
-        [InlineData(T.LORRIVEXVending6100, "BeginSetReaderMode", typeof(Exception))]
-        [InlineData(T.LORRIVEXVendo, "BeginPrepareIteration", typeof(Exception))]
-        [InlineData(T.LORRIVEXVending6100Galdaza, "LorrivexVending6100GetJournal", null)]
-        [InlineData(T.LORRIVEXVending6100Galdaza, "ExecuteDirectVending6100Control", null)]
-        public void ACommandForAnotherTerminalTypeIsRefused(T type, string command, Type recorded)
+        [InlineData(ManagedDeviceType.LORRIVEXCash, "ExecuteDirectAccessControl", typeof(ArgumentOutOfRangeException))]
+        [InlineData(ManagedDeviceType.LORRIVEXAccess, "AppendPermissions", typeof(ArgumentOutOfRangeException))]
+        [InlineData(ManagedDeviceType.LORRIVEXAccess, "ClearAllPermissions", typeof(ArgumentOutOfRangeException))]
+        [InlineData(ManagedDeviceType.LORRIVEXAccess, "GetPermissions", typeof(ArgumentOutOfRangeException))]
+        [InlineData(ManagedDeviceType.LORRIVEXVending6100, "SendSynchronize", typeof(ArgumentOutOfRangeException))]
+        [InlineData(ManagedDeviceType.LORRIVEXCentral, "BeginSendInfo", typeof(Exception))]
+        [InlineData(ManagedDeviceType.LORRIVEXCentral, "BeginSendCenterStatusExtendedWithAccountNumber", typeof(Exception))]
+        [InlineData(ManagedDeviceType.LORRIVEXCash, "BeginSendCenterStatus", typeof(Exception))]
+        [InlineData(ManagedDeviceType.LORRIVEXAccess, "BeginBuzzerControl", typeof(Exception))]
+        [InlineData(ManagedDeviceType.LORRIVEXAccess, "BeginSetTimeWithLockMode", typeof(Exception))]
+        [InlineData(ManagedDeviceType.LORRIVEXVending6100, "BeginSetReaderMode", typeof(Exception))]
+        [InlineData(ManagedDeviceType.LORRIVEXVendo, "BeginPrepareIteration", typeof(Exception))]
+        [InlineData(ManagedDeviceType.LORRIVEXVending6100Galdaza, "LorrivexVending6100GetJournal", null)]
+        [InlineData(ManagedDeviceType.LORRIVEXVending6100Galdaza, "ExecuteDirectVending6100Control", null)]
+        public void ACommandForAnotherTerminalTypeIsRefused(ManagedDeviceType type, string command, Type recorded)
         {
             var device = Add(type);
             Engine.LastCommandException = null;
